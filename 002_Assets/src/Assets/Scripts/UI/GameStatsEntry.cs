@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class GameStatsEntry : MonoBehaviour {
+	public TMPro.TextMeshProUGUI Name;
+	public TMPro.TextMeshProUGUI Value;
+}

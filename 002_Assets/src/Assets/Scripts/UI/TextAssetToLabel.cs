@@ -1,0 +1,15 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class TextAssetToLabel : MonoBehaviour {
+	// Content
+	public TextAsset Content;
+
+	// Label to contain the content
+	public Text Container;
+
+	void Start () {
+		string filePath = Content.text;
+		Container.text = filePath;
+	}
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class SnakeHead : MonoBehaviour {
+	
+	public int DefaultColorIndex = 0;
+}

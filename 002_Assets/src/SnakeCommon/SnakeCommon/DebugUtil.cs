@@ -1,0 +1,26 @@
+using System.Diagnostics;
+using UnityEngine;
+
+namespace Ralradex.Core
+{
+	public static class DebugUtil
+	{	
+		[Conditional("DEBUG")]
+		public static void Log(object obj) 
+		{
+			Debug.Log(obj);
+		}
+
+		[Conditional("DEBUG")]
+		public static void LogError(object obj) 
+		{
+			Debug.LogError(obj);
+		}
+
+		[Conditional("DEBUG")]
+		public static void LogWarning(object obj)
+		{
+			Debug.LogWarning(obj);
+		}
+	}
+}
