@@ -9,6 +9,8 @@ using Ralradex.Snake.WebClient;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
 using Hashtable = ExitGames.Client.Photon.Hashtable;
+using IxnelixRUMEvent = FunplusRUMEvent;
+using IxnelixDataEvent = FunplusDataEvent;
 
 
 namespace Ralradex.Snake.Client
@@ -506,7 +508,7 @@ namespace Ralradex.Snake.Client
 
 			streamReader.BeginRead(data);
 			int moveTick = (int)streamReader.ReadNext();
-			if (streamReader.RemainingCount() < 9) { // Invalid length if not 10
+			if (streamReader.RemainingCount() < 10) { // Invalid length if not 10
 				throw new Exception("Invalid player spawn data.");
 			}
 

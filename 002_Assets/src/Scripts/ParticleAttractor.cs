@@ -45,7 +45,7 @@ public class ParticleAttractor : MonoBehaviour {
 
 			float distToTarget = Mathf.Abs(toTarget.x);
 			float distToTargetY = Mathf.Abs(toTarget.y);
-			if (distToTarget <= 0.4f || distToTargetY <= 0.4f)
+			if (distToTarget <= 0.4f && distToTargetY <= 0.4f)
 			{
 				particles[i].lifetime = 0.0f;
 			}

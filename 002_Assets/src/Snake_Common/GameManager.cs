@@ -9,6 +9,7 @@ using Ralradex.Snake.WebClient;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
+using IxnelixSDKManager = FunplusSDKManager;
 
 public class GameManager : MonoBehaviour
 {
@@ -464,13 +465,13 @@ public class GameManager : MonoBehaviour
             LoadingUI.instance.Show(5);
 
 
-        if (!string.IsNullOrEmpty(IxnelixSDKManager.instance.ixnelixID))
+        if (!string.IsNullOrEmpty(IxnelixSDKManager.instance.funplusID))
         {
             SnakeWebClient.instance.LoadUserInfo();
         }
         else
         {
-            IxnelixSDKManager.OnIxnelixIDAvailable += mInstance.OnIxnelixIDAvailable;
+            IxnelixSDKManager.OnFunplusIDAvailable += mInstance.OnIxnelixIDAvailable;
         }
 
         mInstance.DownloadItemsJson();
@@ -1664,7 +1665,7 @@ public class GameManager : MonoBehaviour
 
     private void OnIxnelixIDAvailable(string ixnelixID)
     {
-        IxnelixSDKManager.OnIxnelixIDAvailable -= mInstance.OnIxnelixIDAvailable;
+        IxnelixSDKManager.OnFunplusIDAvailable -= mInstance.OnIxnelixIDAvailable;
         SnakeWebClient.instance.LoadUserInfo();
     }
 

@@ -16,11 +16,13 @@ namespace Ralradex.Snake
 
 	public enum SnakeDeathCause : byte
 	{
+		None = 0,
 		HitOtherSnake = 1,
 		HitMapBounds,
 		HitOthersHead,
 		HitSelf,
-		Other
+		Other,
+		WaterPool
 	}
 
 	public enum SnakeDirection : byte
@@ -30,7 +32,8 @@ namespace Ralradex.Snake
 		Down = 2,
 		Left = 3,
 		Count = 4,
-		None = 5
+		None = 5,
+		Boost = 6
 	}
 
 	public class SnakeCommonUtil

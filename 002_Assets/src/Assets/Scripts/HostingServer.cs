@@ -12,6 +12,8 @@ using Facebook.Unity;
 using Crosspromo.Internal;
 using UnityEngine.SceneManagement;
 using UnityEngine.Analytics;
+using IxnelixRUMEvent = FunplusRUMEvent;
+using IxnelixDataEvent = FunplusDataEvent;
 
 public static class HostingServer
 {
@@ -253,7 +255,7 @@ public static class HostingServer
 
     public static string GetRegion()
     {
-        return SnakeClient.TargetServer == SnakeClient.Target.Server ? NetworkManager.Client.GetLastServerRegionCode() : "local";
+        return SnakeClient.TargetServer == ServerLocation.Cloud ? NetworkManager.Client.GetLastServerRegionCode() : "local";
     }
 
     public static string GetLeaderboardConfig()

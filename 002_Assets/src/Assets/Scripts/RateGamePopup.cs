@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using Ralradex;
-using Ralradex.UI;
 using DG.Tweening;
 using TMPro;
 

@@ -192,7 +192,7 @@ public class LeaderboardUI : MonoBehaviour
     void GetRankingList(int startRank)
     {
         string region;
-        if (SnakeClient.TargetServer == SnakeClient.SnakeServer.WEB)
+        if (SnakeClient.TargetServer == ServerLocation.Cloud)
         {
             region = NetworkManager.Client.GetLastServerRegionCode();
             if (string.IsNullOrEmpty(region))
@@ -287,8 +287,8 @@ public class LeaderboardUI : MonoBehaviour
                 if (localEntry == null) {
                     localEntry = AddLeaderboardEntry (this.selfRanking, GameGUI.nickname, selfScore);
                 }
-                else if (this.selfRanking < leaderboardEntries.Count) {
-                    leaderboardEntries.Insert (this.selfRanking, localEntry);
+                else if (this.selfRanking <= leaderboardEntries.Count) {
+                    leaderboardEntries.Insert (this.selfRanking - 1, localEntry);
                 }
                 else {
                     leaderboardEntries.Add (localEntry);

@@ -64,7 +64,7 @@ public class SnakePlayer : MonoBehaviour
 	private TurboInputFlags mTurbo;
 
 	private Transform mTileHilight;
-	private SnakeDirection mSnakeDirection = SnakeDirection.NONE;
+	private SnakeDirection mSnakeDirection = SnakeDirection.None;
 
 	public event PlayerEvent OnPlayerGameOver = a => { };
 	public event PlayerEvent OnSnakeTurned;
@@ -264,7 +264,7 @@ public class SnakePlayer : MonoBehaviour
 		mMoveTick = 0;
 
 		ShadowPositionList.Clear();
-		mSnakeDirection = SnakeDirection.NONE;
+		mSnakeDirection = SnakeDirection.None;
 
 		ResetGameStats();
 	}
@@ -502,13 +502,13 @@ public class SnakePlayer : MonoBehaviour
 
 	private void TryDirection()
 	{
-		if (mSnakeDirection == SnakeDirection.NONE)
+		if (mSnakeDirection == SnakeDirection.None)
 		{
 			return;
 		}
 
 		SnakeDirection dirt = mSnakeDirection;
-		mSnakeDirection = SnakeDirection.NONE;
+		mSnakeDirection = SnakeDirection.None;
 
 		SnakeDirection currentDirt = SnakeCommonUtil.ToSnakeDirection(mSnakeHead.Direction.x, mSnakeHead.Direction.z);
 
@@ -2591,7 +2591,7 @@ public class SnakePlayer : MonoBehaviour
 
 				if (killerPlayer.isLocal)
 				{
-					if (cause != SnakeDeathCause.OffMap)
+					if (cause != SnakeDeathCause.HitMapBounds)
 					{
 						GameGUI.ShowKillText(mClientPlayer.NickName, GameManager.GetPlayerColor(mPlayerColorIndex));
 						killerPlayer.AddKilledPlayer(this);

@@ -24,11 +24,12 @@ public class GameAnalyticsManager : MonoBehaviour
 	private static readonly string GameEndRewardedVideoAd = "game_end" + EventSeparator + GameOverOpportunities.RewardedVideoAd.ToString ();
 	private static readonly string GameEndSlotMachine = "game_end" + EventSeparator + GameOverOpportunities.SlotMachine.ToString ();
 	private static readonly string[] GameEndDeathCauses = {
-		"game_end" + EventSeparator + SnakeDeathCause.LeftArena.ToString (),
-		"game_end" + EventSeparator + SnakeDeathCause.CollidedWithWall.ToString (),
-		"game_end" + EventSeparator + SnakeDeathCause.CollidedWithSelf.ToString (),
-		"game_end" + EventSeparator + SnakeDeathCause.CollidedWithOtherSnake.ToString (),
-		"game_end" + EventSeparator + SnakeDeathCause.Disconnected.ToString (),
+		"game_end" + EventSeparator + SnakeDeathCause.HitOtherSnake.ToString (),
+		"game_end" + EventSeparator + SnakeDeathCause.HitMapBounds.ToString (),
+		"game_end" + EventSeparator + SnakeDeathCause.HitOthersHead.ToString (),
+		"game_end" + EventSeparator + SnakeDeathCause.HitSelf.ToString (),
+		"game_end" + EventSeparator + SnakeDeathCause.Other.ToString (),
+		"game_end" + EventSeparator + SnakeDeathCause.WaterPool.ToString (),
 	};
 
 	private static GameAnalyticsManager _instance;

@@ -15,7 +15,7 @@ public class UserCommandMgr
 
 	public void Update(SnakeDirection turnDirection)
 	{
-		if (turnDirection == SnakeDirection.IDLE || turnDirection == SnakeDirection.BOOST)
+		if (turnDirection == SnakeDirection.None || turnDirection == SnakeDirection.Boost)
 		{
 			if (!mLastCommandEnded)
 			{

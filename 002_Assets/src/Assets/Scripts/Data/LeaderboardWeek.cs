@@ -1,5 +1,4 @@
 using System;
-using Languages;
 
 public class LeaderboardWeek
 {

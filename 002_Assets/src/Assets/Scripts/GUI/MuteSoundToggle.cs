@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 using UnityEngine.UI;
 
-[RequireComponent(typeof(AudioSource))]
+[RequireComponent(typeof(Toggle))]
 public class MuteSoundToggle: MonoBehaviour {
 
 	public static event Action<bool> OnToggleSound;

@@ -3,7 +3,6 @@ using UnityEngine.UI;
 using DG.Tweening;
 using System;
 using System.Collections.Generic;
-using Ralradex.Snake.Message;
 
 public class RoomRankingUI : MonoBehaviour {
 	public GameObject RankEntryPrefab;

@@ -3,8 +3,6 @@ using UnityEngine.UI;
 using System.Collections.Generic;
 using System;
 using Ralradex.Snake.Client;
-using Ralradex.Snake.Message.Data;
-using Ralradex.Snake.Message;
 using TMPro;
 
 public class SnakeSkinDropRate

@@ -22,6 +22,6 @@ public class GoldChangeText : MonoBehaviour {
 	}
 
 	void OnHideGoldChangeText() {
-		gameObject.SetActive(false);
+		Text.gameObject.SetActive(false);
 	}
 }

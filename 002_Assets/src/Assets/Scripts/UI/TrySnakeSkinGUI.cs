@@ -47,7 +47,7 @@ public class TrySnakeSkinGUI : MonoBehaviour {
 		GameObject[] models = SnakeAssets.GetSnakeSkinSet(mSkinIndex);
 		string[] skinBones = new string[] { "HeadPlaceholder", "BodyPlaceholder", "TailPlaceholder" };
 		SnakeNameText.text = SnakeAssets.GetSkinPartItemInfo(mSkinIndex, SnakeParts.Head).DisplayName;
-		mSkinParts = GameGUI.InstantiateSnakeSkin(models, mPreviewContainer, skinBones, gameObject.layer);
+		mSkinParts = GameGUI.InstantiateSnakeSkin(models, mPreviewContainer, skinBones, gameObject.layer, false);
 	}
 
 	void DestroyPreviewSkin() {

@@ -7,7 +7,7 @@ public class CreatePrefabDuringGame : MonoBehaviour
 	
 	private GameObject instance;
 
-	private void Awake()
+	private void OnEnable()
 	{
 		SnakeEvent.OnLocalPlayerReady += OnLocalPlayerReady;
 	}
@@ -31,6 +31,8 @@ public class CreatePrefabDuringGame : MonoBehaviour
 	private void OnLocalPlayerReady(SnakePlayer localPlayer)
 	{
 		GameObject container = GameObjectUtil.FindGameObject(Container);
+		if (instance != null)
+			Destroy (instance);
 		instance = Instantiate(Prefab) as GameObject;
 		instance.transform.SetParent(container.transform, false);
 	}

@@ -215,7 +215,7 @@ public class SnakeCustomization : MonoBehaviour
 		int focusedIndex = currentIndex;
 		parts.CurrentFocus = focusedIndex;
 		
-		if(GameManager.IsSnakePartUnlocked(prefabs[focusedIndex].name))
+		if(GameManager.IsSnakePartUnlocked(prefabs[focusedIndex].GetComponent<StoreItemInfo>().ItemID))
 		{
 			parts.Selected = focusedIndex;
 		}
@@ -298,13 +298,13 @@ public class SnakeCustomization : MonoBehaviour
 	{
 		GameObject[] models = SnakeAssets.GetModels((int)part);
 		
-		bool unlocked = GameManager.IsSnakePartUnlocked(models[prefabIndex].name);
+		bool unlocked = GameManager.IsSnakePartUnlocked(models[prefabIndex].GetComponent<StoreItemInfo>().ItemID);
 		
 		Button buyButton = GetBuyButton(part);
 		
 		buyButton.gameObject.SetActive(!unlocked && show);
 		
-		StoreItemInfo storeItem = SnakeAssets.GetSkinPartItemInfo(prefabIndex, SnakeParts.Head);
+		StoreItemInfo storeItem = SnakeAssets.GetSkinPartItemInfo(prefabIndex, part);
 
 		if (PurchaseManager.instance.IsInitialized()) {
 			buyButton.GetComponentInChildren<Text>().text = PurchaseManager.instance.GetProductPrice(storeItem.ItemID);
@@ -386,7 +386,7 @@ public class SnakeCustomization : MonoBehaviour
 		int focusedIndex = parts.CurrentFocus;
 		
 		// other parts follow the head placement
-		bool unlocked = GameManager.IsSnakePartUnlocked(SnakeAssets.GetModels((int)Sections.Head)[focusedIndex].name);
+		bool unlocked = GameManager.IsSnakePartUnlocked(SnakeAssets.GetModels((int)Sections.Head)[focusedIndex].GetComponent<StoreItemInfo>().ItemID);
 		SetSnakePartFocus(1, focusedIndex, unlocked, true);
 		SetSnakePartFocus(2, focusedIndex, unlocked, true);
 	}
@@ -460,7 +460,7 @@ public class SnakeCustomization : MonoBehaviour
 			
 			if(mPrevSelectedParts[i] != selected)
 			{
-				SnakeEvent.OnEquipSnakePart((SnakeParts)i, SnakeAssets.GetSkinPartItemInfo(selected, SnakeParts.Head).DisplayName);
+				SnakeEvent.OnEquipSnakePart((SnakeParts)i, SnakeAssets.GetSkinPartItemInfo(selected, (SnakeParts)i).DisplayName);
 			}
 		}
 	}

@@ -53,7 +53,7 @@ namespace Ralradex.Snake.Effect
 		
 		// override parameter can override the resolved effect (optional)
 		// use override when an external source has to apply effects (e.g. killer -> killed)
-		public void Begin(SnakeEffectEvent eventType, SnakeSegment ownerSegment, SnakeSegment start, SnakeSegment end, BaseSnakeEffect overrideEffect=null)
+		public void Begin(SnakeEffectEvent eventType, SnakeSegment ownerSegment, SnakeSegment start, SnakeSegment end=null, BaseSnakeEffect overrideEffect=null)
 		{
 			BaseSnakeEffect effect = null;
 			

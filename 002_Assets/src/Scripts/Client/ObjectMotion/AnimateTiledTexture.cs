@@ -61,7 +61,7 @@ class AnimateTiledTexture : MonoBehaviour
 	void UpdateTexture ()
 	{
 		Vector2 offset = new Vector2 (((float)index / (float)columns) - (index / columns), 
-			                 1.0f / rows - (float)(index / columns) / (float)rows);
+			                 (float)(rows - 1 - index / columns) / (float)rows);
 		renderer.material.SetTextureOffset ("_MainTex", offset);
 	}
 }

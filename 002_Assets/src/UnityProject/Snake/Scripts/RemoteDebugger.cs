@@ -9,16 +9,16 @@ public class RemoteDebugger
         DebuggerOperations operation = (DebuggerOperations)((byte)readStream.ReadNext ());
         switch (operation)
         {
-            case DebuggerOperations.BOX:
+            case DebuggerOperations.DrawBox:
                 HandleDrawBox (readStream);
                 break;
-            case DebuggerOperations.ARROW:
+            case DebuggerOperations.DrawArrow:
                 HandleDrawArrow (readStream);
                 break;
-            case DebuggerOperations.LOG:
+            case DebuggerOperations.Log:
                 Debug.Log ((string)readStream.ReadNext ());
                 break;
-            case DebuggerOperations.LINE:
+            case DebuggerOperations.Custom:
                 break;
         }
     }

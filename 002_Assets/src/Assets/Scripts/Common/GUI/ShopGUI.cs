@@ -220,7 +220,7 @@ public class ShopGUI : MonoBehaviour
 		yield return new WaitForEndOfFrame();
 
 		// Just to be safe, wait until nextFrame to display correct tabs
-		ViewSkinPartsTab(skinPart, featured);
+		ViewSkinPartsTab(skinPart, featured || skinPart == SnakeParts.Count);
 
 		// update positions
 		if (entry != null) {

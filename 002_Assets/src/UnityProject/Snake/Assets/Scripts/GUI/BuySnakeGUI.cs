@@ -53,7 +53,7 @@ public class BuySnakeGUI : MonoBehaviour {
             SnakeEvent.OnOpenSnakeSkinPurchasePreview.Invoke(
                 SnakeAssets.GetSkinPartItemInfo(
                     snakeSkinIndex, 
-                    SnakeParts.Head)
+                    part)
             );
         }
     }

@@ -227,7 +227,7 @@ public class ClientPlayer : ExitGames.Client.Photon.LoadBalancing.Player
 
     public static ClientPlayer Create (string nickName, int actorID, bool isLocal, Hashtable playerProperties)
     {
-        return new ClientPlayer (nickName, actorID, isLocal);
+        return new ClientPlayer (nickName, actorID, isLocal, playerProperties);
     }
 
     public static void Destroy (ClientPlayer client)

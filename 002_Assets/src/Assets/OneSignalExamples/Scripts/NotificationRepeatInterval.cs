@@ -1,0 +1,6 @@
+public enum NotificationRepeatInterval
+{
+	None,
+	Daily,
+	Weekly
+}

@@ -1,0 +1,3 @@
+using UnityEngine.Purchasing;
+
+public delegate void PurchaseReceiptEvent(Product product, string platformReceipt, string androidSignature);

@@ -1,0 +1,1 @@
+public delegate void PurchaseResultEvent(string productId, bool completed, bool realCurrency);

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public struct SkinPartDetails
+{
+	public int skinIndex;
+	public SnakeParts skinPart;
+	public GameObject prefab;
+}

@@ -1,0 +1,7 @@
+// What a store item gives.
+public enum ContentType
+{
+	Skin,
+	GoldPack,
+	RemoveAds
+}

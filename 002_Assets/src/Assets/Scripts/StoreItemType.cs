@@ -1,0 +1,5 @@
+public enum StoreItemType
+{
+	Consumable,
+	NonConsumable
+}

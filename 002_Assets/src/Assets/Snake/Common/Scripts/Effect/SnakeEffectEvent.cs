@@ -1,0 +1,9 @@
+namespace Ralradex.Snake.Effect
+{
+	public enum SnakeEffectEvent
+	{
+		Turbo,
+		Kill,
+		Death
+	}
+}

@@ -1,0 +1,8 @@
+namespace Ralradex.Snake.Effect
+{
+	public enum SnakeEffectType
+	{
+		PARTIAL,
+		ALL_SEGMENTS
+	}
+}

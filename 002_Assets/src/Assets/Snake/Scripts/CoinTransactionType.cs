@@ -1,0 +1,9 @@
+public enum CoinTransactionType
+{
+	PLAY,
+	SLOTS,
+	BUY,
+	GIFT,
+	VIDEO,
+	SHOP
+}

@@ -1,0 +1,5 @@
+public enum FreeGiftType
+{
+	Gold,
+	Skin
+}

@@ -1,0 +1,8 @@
+namespace Ralradex.Snake.Client
+{
+	public enum ServerLocation
+	{
+		LocalNetwork,
+		Cloud
+	}
+}

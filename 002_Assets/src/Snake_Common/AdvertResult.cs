@@ -1,0 +1,7 @@
+// How a rewarded video ad ended.
+public enum AdvertResult
+{
+    Finished,
+    Skipped,
+    Failed
+}

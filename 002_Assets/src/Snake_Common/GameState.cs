@@ -1,0 +1,8 @@
+public enum GameState
+{
+	Unconnected,
+	Connecting,
+	Playing,
+	GameOver,
+	Disconnecting
+}

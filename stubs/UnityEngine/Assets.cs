@@ -1,0 +1,131 @@
+// Stand-in for Unity's asset types (TextAsset, Sprite, Texture2D, RenderTexture, Material, Shader, AudioClip, AnimationClip...): values kept, nothing drawn.
+using System;
+using System.Collections.Generic;
+using System.Text;
+
+namespace UnityEngine
+{
+    public class TextAsset : Object
+    {
+        readonly byte[] m_Bytes;
+        public TextAsset() : this("") { }
+        public TextAsset(string text) { m_Bytes = Encoding.UTF8.GetBytes(text ?? ""); }
+        internal TextAsset(byte[] bytes) { m_Bytes = bytes; }
+        public string text { get { return Encoding.UTF8.GetString(m_Bytes).TrimStart('\uFEFF'); } }
+        public byte[] bytes { get { return m_Bytes; } }
+        public override string ToString() { return text; }
+    }
+
+    public enum FilterMode { Point = 0, Bilinear = 1, Trilinear = 2 }
+    public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
+    public enum TextureWrapMode { Repeat = 0, Clamp = 1 }
+
+    public class Texture : Object
+    {
+        internal int m_Width, m_Height;
+        public virtual int width { get { return m_Width; } set { m_Width = value; } }
+        public virtual int height { get { return m_Height; } set { m_Height = value; } }
+        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
+        public int anisoLevel { get; set; } = 1;
+        public TextureWrapMode wrapMode { get; set; }
+    }
+
+    public class Texture2D : Texture
+    {
+        internal Texture2D() { }
+        public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
+        public Texture2D(int width, int height, TextureFormat format, bool mipmap) { m_Width = width; m_Height = height; this.format = format; }
+        public TextureFormat format { get; private set; }
+        public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps) { }
+        public void ReadPixels(Rect source, int destX, int destY) { }
+        public void Apply() { }
+        public void Apply(bool updateMipmaps) { }
+        public byte[] EncodeToPNG() { return new byte[0]; }
+    }
+
+    public class RenderTexture : Texture
+    {
+        internal RenderTexture() { }
+        public RenderTexture(int width, int height, int depth) { m_Width = width; m_Height = height; this.depth = depth; }
+        public int depth { get; set; }
+        public static RenderTexture active { get; set; }
+        public bool Create() { return true; }
+        public void DiscardContents() { }
+        public void Release() { }
+    }
+
+    public class Sprite : Object
+    {
+        internal Sprite() { }
+        public Texture2D texture { get; internal set; }
+        public Rect rect { get; internal set; }
+    }
+
+    public class Shader : Object
+    {
+        static readonly Dictionary<string, Shader> sShaders = new Dictionary<string, Shader>();
+        internal Shader() { }
+        // Shaders are named assets: the same name gives the same shader.
+        public static Shader Find(string name)
+        {
+            Shader s;
+            if (!sShaders.TryGetValue(name, out s)) { s = new Shader(); s.name = name; sShaders[name] = s; }
+            return s;
+        }
+    }
+
+    public class Material : Object
+    {
+        Dictionary<string, object> m_Props = new Dictionary<string, object>();
+        internal Material() { shader = null; }
+        public Material(Shader shader) { this.shader = shader; }
+        public Material(Material source) { shader = source.shader; m_Props = new Dictionary<string, object>(source.m_Props); name = source.name; }
+        public Shader shader { get; set; }
+        public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
+        public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
+        public Vector2 mainTextureScale { get { return GetTextureScale("_MainTex"); } set { SetTextureScale("_MainTex", value); } }
+        public Vector2 mainTextureOffset { get { return GetTextureOffset("_MainTex"); } set { SetTextureOffset("_MainTex", value); } }
+        public int renderQueue { get; set; } = -1;
+
+        T Get<T>(string key, T fallback) { object v; return m_Props.TryGetValue(key, out v) && v is T ? (T)v : fallback; }
+        public bool HasProperty(string name) { return m_Props.ContainsKey(name) || m_Props.ContainsKey(name + "_ST.scale"); }
+        public void SetColor(string name, Color value) { m_Props[name] = value; }
+        public Color GetColor(string name) { return Get(name, Color.white); }
+        public void SetFloat(string name, float value) { m_Props[name] = value; }
+        public float GetFloat(string name) { return Get(name, 0f); }
+        public void SetInt(string name, int value) { m_Props[name] = (float)value; }
+        public void SetTexture(string name, Texture value) { m_Props[name] = value; }
+        public Texture GetTexture(string name) { return Get<Texture>(name, null); }
+        public void SetTextureScale(string name, Vector2 value) { m_Props[name + "_ST.scale"] = value; }
+        public Vector2 GetTextureScale(string name) { return Get(name + "_ST.scale", Vector2.one); }
+        public void SetTextureOffset(string name, Vector2 value) { m_Props[name + "_ST.offset"] = value; }
+        public Vector2 GetTextureOffset(string name) { return Get(name + "_ST.offset", Vector2.zero); }
+
+        internal override Object CloneAsset()
+        {
+            Material m = (Material)base.CloneAsset();
+            m.m_Props = new Dictionary<string, object>(m_Props);
+            return m;
+        }
+    }
+
+    public class AudioClip : Object
+    {
+        internal AudioClip() { }
+        public float length { get; internal set; }
+    }
+
+    public class AnimationClip : Object
+    {
+        public AnimationClip() { }
+        public float length { get; set; }
+        public bool legacy { get; set; }
+    }
+
+    public class RuntimeAnimatorController : Object
+    {
+        internal RuntimeAnimatorController() { }
+        internal List<AnimationClip> m_Clips = new List<AnimationClip>();
+        public AnimationClip[] animationClips { get { return m_Clips.ToArray(); } }
+    }
+}
