@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Numerics;
+using System.Runtime.CompilerServices;
 using System.Text.Json;
 
 namespace ExitGames.Client.Photon.LoadBalancing
@@ -12,7 +13,7 @@ namespace ExitGames.Client.Photon.LoadBalancing
     {
         // "host:port" the stand-in answers at (the start sets it from enter.json's "photon"); any other address fails to connect
         public static string Address;
-        // Map, room properties, spawn and food tiles; when not set, stubs/Photon/server-settings.json found upwards from the program
+        // Map, room properties, spawn and food tiles; when not set, Photon/server-settings.json beside the program, else the one in this folder
         public static string SettingsFile;
 
         internal const string NameServerAddress = "ns.photon-cloud.example:5058";
@@ -81,17 +82,18 @@ namespace ExitGames.Client.Photon.LoadBalancing
             {
                 if (config == null)
                 {
-                    string path = SettingsFile;
-                    for (var dir = new DirectoryInfo(AppContext.BaseDirectory); path == null && dir != null; dir = dir.Parent)
-                    {
-                        string candidate = Path.Combine(dir.FullName, "stubs", "Photon", "server-settings.json");
-                        if (File.Exists(candidate)) path = candidate;
-                    }
-                    config = JsonSerializer.Deserialize<Settings>(File.ReadAllText(path ?? "server-settings.json"),
+                    string path = SettingsFile ?? Path.Combine(AppContext.BaseDirectory, "Photon", "server-settings.json");
+                    if (!File.Exists(path)) path = Path.Combine(SourceFolder(), "server-settings.json");
+                    config = JsonSerializer.Deserialize<Settings>(File.ReadAllText(path),
                         new JsonSerializerOptions { IncludeFields = true, PropertyNameCaseInsensitive = true });
                 }
                 return config;
             }
+        }
+
+        private static string SourceFolder([CallerFilePath] string file = "")
+        {
+            return Path.GetDirectoryName(file);
         }
 
         // ---- connections (called by LoadBalancingClient) ----

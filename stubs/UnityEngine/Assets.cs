@@ -16,9 +16,8 @@ namespace UnityEngine
         public override string ToString() { return text; }
     }
 
-    public enum FilterMode { Point = 0, Bilinear = 1, Trilinear = 2 }
-    public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
-    public enum TextureWrapMode { Repeat = 0, Clamp = 1 }
+    public enum FilterMode { Point = 0, Bilinear = 1 }
+    public enum TextureFormat { RGBA32 = 4, ARGB32 = 5 }
 
     public class Texture : Object
     {
@@ -27,20 +26,15 @@ namespace UnityEngine
         public virtual int height { get { return m_Height; } set { m_Height = value; } }
         public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
         public int anisoLevel { get; set; } = 1;
-        public TextureWrapMode wrapMode { get; set; }
     }
 
     public class Texture2D : Texture
     {
         internal Texture2D() { }
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
-        public Texture2D(int width, int height, TextureFormat format, bool mipmap) { m_Width = width; m_Height = height; this.format = format; }
-        public TextureFormat format { get; private set; }
+        public Texture2D(int width, int height, TextureFormat format, bool mipmap) { m_Width = width; m_Height = height; }
         public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps) { }
-        public void ReadPixels(Rect source, int destX, int destY) { }
         public void Apply() { }
-        public void Apply(bool updateMipmaps) { }
-        public byte[] EncodeToPNG() { return new byte[0]; }
     }
 
     public class RenderTexture : Texture
@@ -49,7 +43,6 @@ namespace UnityEngine
         public RenderTexture(int width, int height, int depth) { m_Width = width; m_Height = height; this.depth = depth; }
         public int depth { get; set; }
         public static RenderTexture active { get; set; }
-        public bool Create() { return true; }
         public void DiscardContents() { }
         public void Release() { }
     }
@@ -82,24 +75,12 @@ namespace UnityEngine
         public Material(Material source) { shader = source.shader; m_Props = new Dictionary<string, object>(source.m_Props); name = source.name; }
         public Shader shader { get; set; }
         public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
-        public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
-        public Vector2 mainTextureScale { get { return GetTextureScale("_MainTex"); } set { SetTextureScale("_MainTex", value); } }
-        public Vector2 mainTextureOffset { get { return GetTextureOffset("_MainTex"); } set { SetTextureOffset("_MainTex", value); } }
-        public int renderQueue { get; set; } = -1;
 
         T Get<T>(string key, T fallback) { object v; return m_Props.TryGetValue(key, out v) && v is T ? (T)v : fallback; }
-        public bool HasProperty(string name) { return m_Props.ContainsKey(name) || m_Props.ContainsKey(name + "_ST.scale"); }
         public void SetColor(string name, Color value) { m_Props[name] = value; }
         public Color GetColor(string name) { return Get(name, Color.white); }
-        public void SetFloat(string name, float value) { m_Props[name] = value; }
-        public float GetFloat(string name) { return Get(name, 0f); }
-        public void SetInt(string name, int value) { m_Props[name] = (float)value; }
-        public void SetTexture(string name, Texture value) { m_Props[name] = value; }
-        public Texture GetTexture(string name) { return Get<Texture>(name, null); }
         public void SetTextureScale(string name, Vector2 value) { m_Props[name + "_ST.scale"] = value; }
-        public Vector2 GetTextureScale(string name) { return Get(name + "_ST.scale", Vector2.one); }
         public void SetTextureOffset(string name, Vector2 value) { m_Props[name + "_ST.offset"] = value; }
-        public Vector2 GetTextureOffset(string name) { return Get(name + "_ST.offset", Vector2.zero); }
 
         internal override Object CloneAsset()
         {
@@ -119,7 +100,6 @@ namespace UnityEngine
     {
         public AnimationClip() { }
         public float length { get; set; }
-        public bool legacy { get; set; }
     }
 
     public class RuntimeAnimatorController : Object

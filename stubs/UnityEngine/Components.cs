@@ -1,4 +1,4 @@
-// Stand-in for Unity's built-in components (Renderer, Camera, Audio, Animator, Animation, ParticleSystem, colliders, Canvas): values kept, nothing drawn, played or simulated.
+// Stand-in for Unity's built-in components (Renderer, Camera, Audio, Animator, Animation, ParticleSystem, colliders): values kept, nothing drawn, played or simulated.
 using System;
 using System.Collections.Generic;
 
@@ -9,11 +9,8 @@ namespace UnityEngine
         Material[] m_Materials = new Material[0];
         bool m_Own;
         public bool enabled { get; set; } = true;
-        public bool isVisible { get { return enabled && gameObject.activeInHierarchy; } }
-        public int sortingOrder { get; set; }
         // A unit-sized mesh at the transform: scaled by the world scale.
         public Bounds bounds { get { Vector3 s = transform.lossyScale; return new Bounds(transform.position, new Vector3(Math.Abs(s.x), Math.Abs(s.y), Math.Abs(s.z))); } }
-        public Material sharedMaterial { get { return m_Materials.Length > 0 ? m_Materials[0] : null; } set { m_Materials = new[] { value }; m_Own = false; } }
         public Material[] sharedMaterials { get { return (Material[])m_Materials.Clone(); } set { m_Materials = (Material[])value.Clone(); m_Own = false; } }
         // Like Unity: the first access gives this renderer its own copies of the materials.
         public Material material
@@ -41,9 +38,6 @@ namespace UnityEngine
         public float fieldOfView { get; set; } = 60f;
         public float depth { get; set; }
         public float nearClipPlane { get; set; } = 0.3f;
-        public float farClipPlane { get; set; } = 1000f;
-        public Color backgroundColor { get; set; }
-        public int cullingMask { get; set; } = -1;
         public RenderTexture targetTexture { get; set; }
         float m_Aspect = -1f;
         public float aspect { get { return m_Aspect > 0f ? m_Aspect : (float)pixelWidth / pixelHeight; } set { m_Aspect = value; } }
@@ -61,13 +55,12 @@ namespace UnityEngine
                 {
                     Camera c = (Camera)o;
                     if (!c.enabled) continue;
-                    if (c.CompareTag("MainCamera")) return c;
+                    if (c.tag == "MainCamera") return c;
                     if (first == null) first = c;
                 }
                 return first;
             }
         }
-        public static int allCamerasCount { get { return GetAllCameras(new Camera[64]); } }
         public static int GetAllCameras(Camera[] cameras)
         {
             int n = 0;
@@ -77,7 +70,7 @@ namespace UnityEngine
         }
 
         float TanHalf { get { return Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad); } }
-        public Ray ViewportPointToRay(Vector3 p)
+        Ray ViewportPointToRay(Vector3 p)
         {
             Transform t = transform;
             float sx = p.x * 2f - 1f, sy = p.y * 2f - 1f;
@@ -87,8 +80,7 @@ namespace UnityEngine
             return new Ray(t.position, dir);
         }
         public Ray ScreenPointToRay(Vector3 p) { return ViewportPointToRay(ScreenToViewportPoint(p)); }
-        public Vector3 ScreenToViewportPoint(Vector3 p) { return new Vector3(p.x / pixelWidth, p.y / pixelHeight, p.z); }
-        public Vector3 ViewportToScreenPoint(Vector3 p) { return new Vector3(p.x * pixelWidth, p.y * pixelHeight, p.z); }
+        Vector3 ScreenToViewportPoint(Vector3 p) { return new Vector3(p.x / pixelWidth, p.y / pixelHeight, p.z); }
         public Vector3 WorldToViewportPoint(Vector3 p)
         {
             Vector3 l = Quaternion.Inverse(transform.rotation) * (p - transform.position);
@@ -97,25 +89,12 @@ namespace UnityEngine
             if (Math.Abs(l.z) < 1E-06f) l.z = 1E-06f;
             return new Vector3(l.x / (l.z * TanHalf * aspect) * 0.5f + 0.5f, l.y / (l.z * TanHalf) * 0.5f + 0.5f, l.z);
         }
-        public Vector3 WorldToScreenPoint(Vector3 p) { return ViewportToScreenPoint(WorldToViewportPoint(p)); }
-        public Vector3 ViewportToWorldPoint(Vector3 p) { Ray r = ViewportPointToRay(p); return orthographic ? r.origin - transform.forward * nearClipPlane + transform.forward * p.z : r.origin + r.direction.normalized * (p.z / Vector3.Dot(r.direction.normalized, transform.forward)); }
-        public Vector3 ScreenToWorldPoint(Vector3 p) { return ViewportToWorldPoint(ScreenToViewportPoint(p)); }
     }
 
 
     public class AudioSource : Behaviour
     {
-        bool m_Playing; float m_Start;
-        public AudioClip clip { get; set; }
         public float volume { get; set; } = 1f;
-        public float pitch { get; set; } = 1f;
-        public bool loop { get; set; }
-        public bool mute { get; set; }
-        public bool playOnAwake { get; set; } = true;
-        public bool isPlaying { get { return m_Playing && clip != null && (loop || Time.time < m_Start + clip.length); } }
-        public void Play() { m_Playing = true; m_Start = Time.time; }
-        public void Stop() { m_Playing = false; }
-        public void Pause() { m_Playing = false; }
         public void PlayOneShot(AudioClip clip) { }
         public void PlayOneShot(AudioClip clip, float volumeScale) { }
     }
@@ -123,13 +102,11 @@ namespace UnityEngine
     public class AudioListener : Behaviour
     {
         public static float volume { get; set; } = 1f;
-        public static bool pause { get; set; }
     }
 
     public struct AnimatorClipInfo
     {
         public AnimationClip clip { get; internal set; }
-        public float weight { get; internal set; }
     }
 
     public struct AnimatorStateInfo
@@ -145,7 +122,7 @@ namespace UnityEngine
     {
         readonly Dictionary<string, object> m_Params = new Dictionary<string, object>();
         float m_StateStart;
-        public RuntimeAnimatorController runtimeAnimatorController { get; set; }
+        public RuntimeAnimatorController runtimeAnimatorController { get; set; } = new RuntimeAnimatorController();
         public float speed { get; set; } = 1f;
 
         AnimationClip Clip(string name)
@@ -164,17 +141,10 @@ namespace UnityEngine
         }
         public void SetTime(double time) { m_StateStart = Time.time - (float)time; }
         public void SetTrigger(string name) { m_Params[name] = true; }
-        public void ResetTrigger(string name) { m_Params.Remove(name); }
-        public void SetBool(string name, bool value) { m_Params[name] = value; }
-        public bool GetBool(string name) { object v; return m_Params.TryGetValue(name, out v) && v is bool && (bool)v; }
-        public void SetFloat(string name, float value) { m_Params[name] = value; }
-        public float GetFloat(string name) { object v; return m_Params.TryGetValue(name, out v) && v is float ? (float)v : 0f; }
-        public void SetInteger(string name, int value) { m_Params[name] = value; }
-        public int GetInteger(string name) { object v; return m_Params.TryGetValue(name, out v) && v is int ? (int)v : 0; }
         public AnimatorClipInfo[] GetCurrentAnimatorClipInfo(int layerIndex)
         {
             AnimationClip c = Clip(m_State);
-            return c == null ? new AnimatorClipInfo[0] : new[] { new AnimatorClipInfo { clip = c, weight = 1f } };
+            return c == null ? new AnimatorClipInfo[0] : new[] { new AnimatorClipInfo { clip = c } };
         }
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
         {
@@ -209,7 +179,6 @@ namespace UnityEngine
             public Vector3 position { get; set; }
             public Vector3 velocity { get; set; }
             public float lifetime { get; set; }
-            public float startLifetime { get; set; }
         }
         float m_Start = Time.time;
         Particle[] m_Particles = new Particle[0];
@@ -217,14 +186,8 @@ namespace UnityEngine
         public float startSpeed { get; set; } = 5f;
         public float startSize { get; set; } = 1f;
         public float startLifetime { get; set; } = 5f;
-        public float duration { get; set; } = 5f;
-        public bool loop { get; set; } = true;
-        public bool isPlaying { get; private set; } = true;
-        public void Play() { isPlaying = true; m_Start = Time.time; }
-        public void Stop() { isPlaying = false; }
-        public void Clear() { m_Particles = new Particle[0]; }
-        // No simulation: alive while playing, for duration + lifetime when not looping.
-        public bool IsAlive() { return isPlaying && (loop || Time.time < m_Start + duration + startLifetime); }
+        // No simulation: alive for the particles' lifetime after it starts (on activation).
+        public bool IsAlive() { return Time.time < m_Start + startLifetime; }
         public int GetParticles(Particle[] particles)
         {
             int n = Math.Min(particles.Length, m_Particles.Length);
@@ -236,7 +199,7 @@ namespace UnityEngine
             m_Particles = new Particle[Math.Max(0, Math.Min(size, particles.Length))];
             Array.Copy(particles, m_Particles, m_Particles.Length);
         }
-        internal override void OnEngineEnable() { Play(); }
+        internal override void OnEngineEnable() { m_Start = Time.time; }
     }
 
     public class Collider : Component

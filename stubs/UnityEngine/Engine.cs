@@ -362,7 +362,7 @@ namespace UnityEngine
         {
             GameObject g = new GameObject(src.m_Name, true);
             if (parent != null) { g.m_Transform.m_Parent = parent.m_Transform; parent.m_Transform.m_Children.Add(g.m_Transform); g.m_Held = false; }
-            g.layer = src.layer; g.tag = src.tag; g.isStatic = src.isStatic; g.m_ActiveSelf = src.m_ActiveSelf;
+            g.layer = src.layer; g.tag = src.tag; g.m_ActiveSelf = src.m_ActiveSelf;
             map[src] = g;
             Transform st = src.m_Transform;
             if (st is RectTransform) ReplaceTransform(g);

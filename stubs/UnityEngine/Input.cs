@@ -20,9 +20,7 @@ namespace UnityEngine
     {
         public int fingerId { get; set; }
         public Vector2 position { get; set; }
-        public Vector2 deltaPosition { get; set; }
         public TouchPhase phase { get; set; }
-        public int tapCount { get; set; }
     }
 
     public static class Input
@@ -65,7 +63,6 @@ namespace UnityEngine
             }
             throw new ArgumentException("Input Button " + buttonName + " is not setup.");
         }
-        public static bool GetButton(string buttonName) { foreach (KeyCode k in ButtonKeys(buttonName)) if (GetKey(k)) return true; return false; }
         public static bool GetButtonDown(string buttonName) { foreach (KeyCode k in ButtonKeys(buttonName)) if (GetKeyDown(k)) return true; return false; }
         public static bool GetButtonUp(string buttonName) { foreach (KeyCode k in ButtonKeys(buttonName)) if (GetKeyUp(k)) return true; return false; }
 
@@ -76,14 +73,13 @@ namespace UnityEngine
 
         public static int touchCount { get { return sTouches.Count; } }
         public static Touch GetTouch(int index) { return sTouches[index]; }
-        public static Touch[] touches { get { return sTouches.ToArray(); } }
 
         // ---- fed by the console; applied at the start of the next frame ----
         internal static void QueueKey(KeyCode key, bool down) { sPending.Add(new KeyValuePair<KeyCode, bool>(key, down)); }
         internal static void QueueMouse(Vector3 position) { sPendingMouse = position; }
         internal static void QueueTouch(int fingerId, TouchPhase phase, Vector2 position)
         {
-            Touch t = new Touch(); t.fingerId = fingerId; t.phase = phase; t.position = position; t.tapCount = 1;
+            Touch t = new Touch(); t.fingerId = fingerId; t.phase = phase; t.position = position;
             sPendingTouches.Add(t);
         }
 
@@ -101,7 +97,7 @@ namespace UnityEngine
             {
                 Touch n = t;
                 int i = sTouches.FindIndex(x => x.fingerId == t.fingerId);
-                if (i >= 0) { n.deltaPosition = t.position - sTouches[i].position; sTouches[i] = n; }
+                if (i >= 0) sTouches[i] = n;
                 else sTouches.Add(n);
             }
             sPendingTouches.Clear();
@@ -112,7 +108,7 @@ namespace UnityEngine
             sDown.Clear(); sUp.Clear();
             sMouseDelta = Vector3.zero;
             sTouches.RemoveAll(t => t.phase == TouchPhase.Ended || t.phase == TouchPhase.Canceled);
-            for (int i = 0; i < sTouches.Count; i++) { Touch t = sTouches[i]; t.phase = TouchPhase.Stationary; t.deltaPosition = Vector2.zero; sTouches[i] = t; }
+            for (int i = 0; i < sTouches.Count; i++) { Touch t = sTouches[i]; t.phase = TouchPhase.Stationary; sTouches[i] = t; }
         }
 
         internal static void Reset()

@@ -17,9 +17,7 @@ namespace UnityEngine
             set { Component c = this as Component; if (c != null && !ReferenceEquals(c.m_GameObject, null)) c.m_GameObject.m_Name = value; else m_Name = value; }
         }
 
-        public HideFlags hideFlags { get; set; }
 
-        public int GetInstanceID() { return m_InstanceID; }
 
         internal static bool IsNull(Object o) { return ReferenceEquals(o, null) || o.m_Destroyed; }
 
@@ -48,8 +46,6 @@ namespace UnityEngine
             EngineCore.QueueDestroy(obj, t);
         }
         public static void DestroyImmediate(Object obj) { if (!IsNull(obj)) EngineCore.DestroyNow(obj); }
-        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) { DestroyImmediate(obj); }
-        public static void DontDestroyOnLoad(Object target) { }
 
         // ---- instantiate ----
         public static Object Instantiate(Object original) { return EngineCore.Clone(original, null, false, null); }
@@ -76,7 +72,6 @@ namespace UnityEngine
             foreach (Object o in EngineCore.FindLive(typeof(T), true)) r.Add((T)o);
             return r.ToArray();
         }
-        public static Object[] FindObjectsOfType(Type type) { return new List<Object>(EngineCore.FindLive(type, true)).ToArray(); }
 
         // Copies an asset (Material, Texture...) for Instantiate: a shallow copy of its fields.
         internal virtual Object CloneAsset()
@@ -94,8 +89,5 @@ namespace UnityEngine
         public InstantiatePose(Vector3 p, Quaternion r) { position = p; rotation = r; }
     }
 
-    [Flags]
-    public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8, DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61 }
     public enum SendMessageOptions { RequireReceiver = 0, DontRequireReceiver = 1 }
-    public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
 }
