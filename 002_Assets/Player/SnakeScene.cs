@@ -17,6 +17,7 @@ public static class SnakeScene
     public static void Build(int webPort = 8480, string webData = null, string prefsFile = null)
     {
         EngineHost.Reset();
+        EngineHost.ResourcesPath = System.IO.Path.Combine(AppContext.BaseDirectory, "Resources");
         EngineHost.PrefsFile = prefsFile;
         WebServerStandIn.Start(webPort, webData);
         foreach (string host in WebHosts)
@@ -100,6 +101,17 @@ public static class SnakeScene
     static void BuildScreens(GameGUI gui, GameManager gameManager)
     {
         At(gui.gameObject, "PopupMessage").AddComponent<PopupMessage>();
+        Nest(gui.GameOverPanel.gameObject, gui.GameOverScore, gui.GameOverBestScore, gui.FreeGiftButton, gui.EarnGoldButton, gui.GatchaButton, gui.GoldAnimation.transform);
+        Nest(gui.HUDPanel, gui.Score, gui.HUDExitButton, gui.TurboButton, gui.ScoreMultiplierPanel.transform, gui.ScoreMultiplierDownIcon, gui.LagIcon,
+            gui.ScoreChangePopup, gui.KillMessagePopup, gui.KilledByPopup, gui.NewHighscoreText);
+        Nest(gui.ScoreMultiplierPanel, gui.ScoreMultiplierUpText, gui.ScoreMultiplier, gui.ScoreMultiplierIncrease, gui.ScoreMultiplierPopup);
+        Nest(gui.ScoreChangePopup.gameObject, gui.ScoreChangeText);
+        Nest(gui.KillMessagePopup.gameObject, gui.KillPopupText);
+        Nest(gui.KilledByPopup.gameObject, gui.KilledByPopupText);
+        Nest(gui.StartMenuPanel, gui.NicknameInput, gui.StartButton.transform, gui.CustomizeButton, gui.SettingsButton, gui.LikeButton, gui.TweetButton,
+            gui.CancelConnectButton, gui.MainLeaderboardButton, gui.ConnectingAnimation.transform, gui.FailedToConnectText);
+        Nest(gui.ConnectingAnimation, gui.ConnectingText);
+        Nest(gui.GlobalHUD, gui.HUDGold, gui.IapButton);
         string[] parts = { "HeadPlaceholder", "BodyPlaceholder", "TailPlaceholder" };
         foreach (string part in parts)
         {
@@ -126,9 +138,20 @@ public static class SnakeScene
         GameObject screenshotPanel = Child(gameManager.gameObject, "ScreenshotPanel");
         gameManager.ShareScreenshot.transform.SetParent(screenshotPanel.transform, false);
         At(screenshotPanel, "Centering/Center").AddComponent<RectTransform>();
+        Nest(screenshotPanel, gameManager.ShareScreenshotButton);
+        Nest(gameManager.ScreenshotScene, gameManager.ScreenshotScoreText, gameManager.ScreenshotNameText);
+        foreach (GameObject hidden in new[] { gameManager.ScreenshotScene, gameManager.FPSText.gameObject, gui.ConnectingAnimation, gui.FailedToConnectText.gameObject })
+            hidden.SetActive(false);
         foreach (GameObject screen in new[] { gui.SnakeCustomization.gameObject, gui.TrySnakeSkinGUI.gameObject, gui.ShopGUI.gameObject,
             gui.IapGUI.gameObject, gui.SettingsGUI.gameObject, gui.GatchaGUI.gameObject, gui.BuySnakeGUI.gameObject })
             screen.SetActive(false);
+    }
+
+    // Puts the objects of these components under the panel, as the scene's layout has them.
+    static void Nest(GameObject panel, params Component[] members)
+    {
+        foreach (Component member in members)
+            member.transform.SetParent(panel.transform, false);
     }
 
     // The child at "a/b/c" under the object, made where missing.
