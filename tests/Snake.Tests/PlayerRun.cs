@@ -3,6 +3,9 @@ using System.IO;
 using System.Text;
 using Xunit;
 
+// The engine stand-in is static and single-threaded: tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Snake.Tests
 {
 	// Runs the start (002_Assets/Player) as the README does: a fresh process on a free port, fed console lines.
