@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.UI selectables (Selectable, Button, Toggle, Scrollbar, Dropdown): values kept, events fired.
+// Stand-in for Unity's UnityEngine.UI selectables (Selectable, Button, Toggle, ToggleGroup, Scrollbar, Dropdown): values kept, events fired.
 using System;
 using System.Collections.Generic;
 using UnityEngine.Events;
@@ -45,15 +45,20 @@ namespace UnityEngine.UI
 
         private bool mIsOn;
         public ToggleEvent onValueChanged = new ToggleEvent();
+        public ToggleGroup group { get; set; }
 
-        // Setting isOn fires onValueChanged when the value changes, as in Unity.
+        // Setting isOn fires onValueChanged when the value changes, as in Unity. In a group, turning one on turns the
+        // one that was on off first; the one on cannot be turned off unless the group allows it.
         public bool isOn
         {
             get { return mIsOn; }
             set
             {
-                if (mIsOn == value) return;
+                if (mIsOn == value || (!value && group != null && !group.allowSwitchOff)) return;
                 mIsOn = value;
+                if (value && group != null)
+                    foreach (Toggle other in FindObjectsOfType<Toggle>())
+                        if (other != this && other.group == group && other.mIsOn) { other.mIsOn = false; other.onValueChanged.Invoke(false); }
                 onValueChanged.Invoke(value);
             }
         }
@@ -62,6 +67,12 @@ namespace UnityEngine.UI
         {
             if (isActiveAndEnabled && IsInteractable()) isOn = !isOn;
         }
+    }
+
+    // The toggles whose group it is are tabs: one at a time is on.
+    public class ToggleGroup : UIBehaviour
+    {
+        public bool allowSwitchOff;
     }
 
     public class Scrollbar : Selectable

@@ -13,12 +13,14 @@ namespace UnityEngine.UI
         // click PATH [seconds]   pointer down (held that long), up and click on the object, as a finger on the screen
         // toggle PATH on|off     sets the Toggle (onValueChanged fires when it changes)
         // type PATH text...      sets a TMP_InputField's text (onValueChanged, onEndEdit) or a Dropdown's value (a number)
+        // scroll PATH dy          drags the list of the ScrollRect at (or above) PATH by dy (> 0: the content moves up)
         // screen                 prints every shown text, input, button, toggle and dropdown with its object path
         public static void Register()
         {
             EngineHost.RegisterCommand("click", Click);
             EngineHost.RegisterCommand("toggle", ToggleCommand);
             EngineHost.RegisterCommand("type", TypeCommand);
+            EngineHost.RegisterCommand("scroll", Scroll);
             EngineHost.RegisterCommand("screen", args => Console.Write(Screen()));
         }
 
@@ -103,6 +105,22 @@ namespace UnityEngine.UI
             Toggle toggle = go.GetComponent<Toggle>();
             if (toggle == null) { Console.WriteLine("toggle: no Toggle at " + path); return; }
             if (Usable("toggle", path, toggle)) toggle.isOn = last == "on";
+        }
+
+        // A finger's drag: the content moves and the ScrollRect keeps the drag's speed; onValueChanged fires after the frame.
+        private static void Scroll(string[] args)
+        {
+            string path;
+            string[] rest;
+            float dy;
+            GameObject go = Resolve("scroll", args, out path, out rest);
+            if (go == null) return;
+            List<ScrollRect> rects = Handlers<ScrollRect>(go);
+            if (rects.Count == 0 || rest.Length != 1 || !float.TryParse(rest[0], NumberStyles.Float, CultureInfo.InvariantCulture, out dy))
+            { Console.WriteLine("scroll: use scroll PATH dy (a ScrollRect at or above PATH)"); return; }
+            rects[0].content.anchoredPosition += new Vector2(0f, dy);
+            rects[0].velocity = new Vector2(0f, dy / Time.deltaTime);
+            EngineHost.Frame();
         }
 
         private static void TypeCommand(string[] args)

@@ -105,7 +105,14 @@ namespace UnityEngine
     public class RuntimeAnimatorController : Object
     {
         internal RuntimeAnimatorController() { }
+        // The controller asset as a scene supplies it: its clips, and the state each trigger parameter leads to.
+        public RuntimeAnimatorController(AnimationClip[] clips, Dictionary<string, string> triggerStates)
+        {
+            m_Clips.AddRange(clips);
+            m_TriggerStates = triggerStates;
+        }
         internal List<AnimationClip> m_Clips = new List<AnimationClip>();
+        internal Dictionary<string, string> m_TriggerStates = new Dictionary<string, string>();
         public AnimationClip[] animationClips { get { return m_Clips.ToArray(); } }
     }
 }

@@ -117,7 +117,7 @@ namespace UnityEngine
         public float length { get { return m_Length; } }
     }
 
-    // No state machine: the state is the one last played; parameters are kept.
+    // No state machine: the state is the one last played, or the one a trigger leads to; parameters are kept.
     public class Animator : UnityEngine.Experimental.Director.DirectorPlayer
     {
         readonly Dictionary<string, object> m_Params = new Dictionary<string, object>();
@@ -140,7 +140,12 @@ namespace UnityEngine
             m_StateStart = Time.time - (float.IsInfinity(normalizedTime) ? 0f : normalizedTime) * (c != null ? c.length : 0f);
         }
         public void SetTime(double time) { m_StateStart = Time.time - (float)time; }
-        public void SetTrigger(string name) { m_Params[name] = true; }
+        public void SetTrigger(string name)
+        {
+            string state;
+            if (runtimeAnimatorController != null && runtimeAnimatorController.m_TriggerStates.TryGetValue(name, out state)) Play(state);
+            else m_Params[name] = true;
+        }
         public AnimatorClipInfo[] GetCurrentAnimatorClipInfo(int layerIndex)
         {
             AnimationClip c = Clip(m_State);

@@ -653,6 +653,7 @@ namespace UnityEngine
                 sFocusSent = true;
                 foreach (MonoBehaviour mb in sBehaviours.ToArray()) if (!mb.m_Destroyed && mb.m_GameObject.m_Live) CallMessage(mb, "OnApplicationFocus", true);
             }
+            SendMouseEvents();
             foreach (MonoBehaviour mb in sBehaviours.ToArray())
             {
                 if (!TryStart(mb)) continue;
@@ -670,6 +671,54 @@ namespace UnityEngine
                 int left = (int)(Time.kStep * 1000f - sw.ElapsedMilliseconds);
                 if (left > 0) System.Threading.Thread.Sleep(left);
             }
+        }
+
+        // Unity's mouse messages: OnMouseDown to the collider under the pointer (nearest box hit by a ray from the
+        // enabled cameras, highest depth first), OnMouseDrag to it while the button is held, OnMouseUp on release.
+        static GameObject sMouseDownHit;
+        static void SendMouseEvents()
+        {
+            if (Input.GetMouseButtonDown(0))
+            {
+                sMouseDownHit = MouseHit();
+                if (sMouseDownHit != null) SendMessage(sMouseDownHit, "OnMouseDown", null);
+            }
+            else if (Input.GetMouseButtonUp(0))
+            {
+                if (sMouseDownHit != null) SendMessage(sMouseDownHit, "OnMouseUp", null);
+                sMouseDownHit = null;
+            }
+            else if (Input.GetMouseButton(0) && sMouseDownHit != null) SendMessage(sMouseDownHit, "OnMouseDrag", null);
+        }
+
+        static GameObject MouseHit()
+        {
+            List<Camera> cameras = new List<Camera>();
+            foreach (Object o in FindLive(typeof(Camera), true)) if (((Camera)o).enabled) cameras.Add((Camera)o);
+            cameras.Sort((a, b) => b.depth.CompareTo(a.depth));
+            foreach (Camera camera in cameras)
+            {
+                Ray ray = camera.ScreenPointToRay(Input.mousePosition);
+                GameObject best = null;
+                float bestDistance = float.MaxValue;
+                foreach (Object o in FindLive(typeof(BoxCollider), true))
+                {
+                    BoxCollider c = (BoxCollider)o;
+                    Vector3 lo = c.bounds.min, hi = c.bounds.max;
+                    float enter = 0f, exit = float.MaxValue;
+                    for (int i = 0; i < 3 && enter <= exit; i++)
+                    {
+                        float o1 = ray.origin[i], d = ray.direction[i];
+                        if (Math.Abs(d) < 1e-9f) { if (o1 < lo[i] || o1 > hi[i]) exit = -1f; continue; }
+                        float t1 = (lo[i] - o1) / d, t2 = (hi[i] - o1) / d;
+                        enter = Math.Max(enter, Math.Min(t1, t2));
+                        exit = Math.Min(exit, Math.Max(t1, t2));
+                    }
+                    if (c.enabled && enter <= exit && enter < bestDistance) { bestDistance = enter; best = c.gameObject; }
+                }
+                if (best != null) return best;
+            }
+            return null;
         }
 
         // Start before the first Update; true when the behaviour is due for Update.
@@ -691,7 +740,7 @@ namespace UnityEngine
             foreach (GameObject g in sObjects.ToArray())
                 if (!g.m_Destroyed && ReferenceEquals(g.m_Transform.m_Parent, null)) DestroyNow(g);
             sObjects.Clear(); sBehaviours.Clear(); sDestroyQueue.Clear(); sTimedDestroy.Clear(); sInvokes.Clear(); sCoroutines.Clear();
-            sFocusSent = false;
+            sFocusSent = false; sMouseDownHit = null;
         }
     }
 }

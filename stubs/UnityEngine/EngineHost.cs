@@ -175,6 +175,8 @@ namespace UnityEngine
             if (t == typeof(string) || t == typeof(object)) return s;
             if (t.IsEnum) return Enum.Parse(t, s, true);
             if (t == typeof(bool)) return s == "1" || s.Equals("true", StringComparison.OrdinalIgnoreCase) || s.Equals("on", StringComparison.OrdinalIgnoreCase);
+            if (t == typeof(GameObject)) return FindPath(s);
+            if (typeof(Component).IsAssignableFrom(t)) { GameObject go = FindPath(s); return go != null ? go.GetComponent(t) : null; }
             return System.Convert.ChangeType(s, t, CultureInfo.InvariantCulture);
         }
 

@@ -307,9 +307,9 @@ public class SnakeCustomization : MonoBehaviour
 		StoreItemInfo storeItem = SnakeAssets.GetSkinPartItemInfo(prefabIndex, part);
 
 		if (PurchaseManager.instance.IsInitialized()) {
-			buyButton.GetComponentInChildren<Text>().text = PurchaseManager.instance.GetProductPrice(storeItem.ItemID);
+			buyButton.GetComponentInChildren<Text>(true).text = PurchaseManager.instance.GetProductPrice(storeItem.ItemID);
 		} else {
-			buyButton.GetComponentInChildren<Text>().text = storeItem.Price.ToString();
+			buyButton.GetComponentInChildren<Text>(true).text = storeItem.Price.ToString();
 		}
 	}
 	
