@@ -143,13 +143,14 @@ public static class SnakeScene
         gui.GoldRewardPopup.gameObject.AddComponent<Animator>();
         gui.ScoreMultiplierPopup.gameObject.AddComponent<CanvasGroup>();
         gui.StatsPanel.gameObject.AddComponent<RectTransform>();
-        gui.StatsPanel.StatsEntryPrefab = Prefab<GameStatsEntry>("StatsEntry");
+        gui.StatsPanel.StatsEntryPrefab = UIPrefab<GameStatsEntry>("StatsEntry").gameObject;
         gameManager.GameOverGUIScreenshot.gameObject.AddComponent<LayoutElement>();
         GameObject rankingPanel = At(gui.HUDPanel, "RoomRankingUI");
         rankingPanel.AddComponent<RectTransform>();
         RoomRankingUI ranking = rankingPanel.AddComponent<RoomRankingUI>();
-        ranking.RankEntryPrefab = Prefab<RoomRankingEntry>("RankEntry");
-        Nest(gui.ScoreMultiplierPanel, gui.ScoreMultiplierUpText, gui.ScoreMultiplier, gui.ScoreMultiplierIncrease, gui.ScoreMultiplierPopup);
+        ranking.RankEntryPrefab = UIPrefab<RoomRankingEntry>("RankEntry").gameObject;
+        Nest(gui.ScoreMultiplierPanel, gui.ScoreMultiplier, gui.ScoreMultiplierPopup);
+        Nest(gui.ScoreMultiplierPopup.gameObject, gui.ScoreMultiplierUpText, gui.ScoreMultiplierIncrease);
         Nest(gui.ScoreChangePopup.gameObject, gui.ScoreChangeText);
         Nest(gui.KillMessagePopup.gameObject, gui.KillPopupText);
         Nest(gui.KilledByPopup.gameObject, gui.KilledByPopupText);
@@ -212,6 +213,10 @@ public static class SnakeScene
         Escape(gui.SettingsGUI, gui.SettingsGUI.OnClose);
         Escape(gui.BuySnakeGUI, gui.BuySnakeGUI.OnClose);
         Escape(gui.TrySnakeSkinGUI, gui.TrySnakeSkinGUI.OnClose);
+        // Beside GameGUI, not among the children it wakes at start: the skin trial can only show once a gift chose its
+        // skin set, the settings once enter.json named the servers.
+        gui.TrySnakeSkinGUI.transform.SetParent(gui.transform.parent, false);
+        gui.SettingsGUI.transform.SetParent(gui.transform.parent, false);
         Escape(languages, languages.Close);
         Escape(server, server.Close);
         foreach (Button buy in new[] { gui.SnakeCustomization.BuyHeadButton, gui.SnakeCustomization.BuyBodyButton, gui.SnakeCustomization.BuyTailButton })
@@ -221,7 +226,8 @@ public static class SnakeScene
         At(screenshotPanel, "Centering/Center").AddComponent<RectTransform>();
         Nest(screenshotPanel, gameManager.ShareScreenshotButton);
         Nest(gameManager.ScreenshotScene, gameManager.ScreenshotScoreText, gameManager.ScreenshotNameText);
-        foreach (GameObject hidden in new[] { gameManager.ScreenshotScene, gameManager.FPSText.gameObject, gui.ConnectingAnimation, gui.FailedToConnectText.gameObject })
+        foreach (GameObject hidden in new[] { gameManager.ScreenshotScene, gameManager.FPSText.gameObject, gui.ConnectingAnimation, gui.FailedToConnectText.gameObject,
+            gui.ScoreMultiplierPopup.gameObject, gui.ScoreChangePopup.gameObject, gui.KillMessagePopup.gameObject, gui.KilledByPopup.gameObject, gui.NewHighscoreText.gameObject })
             hidden.SetActive(false);
         foreach (GameObject screen in new[] { gui.SnakeCustomization.gameObject, gui.TrySnakeSkinGUI.gameObject, gui.ShopGUI.gameObject,
             gui.IapGUI.gameObject, gui.SettingsGUI.gameObject, gui.GatchaGUI.GatchaScene, gui.BuySnakeGUI.BuySnakeScene })

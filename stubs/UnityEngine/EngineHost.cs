@@ -222,6 +222,26 @@ namespace UnityEngine
             Random.InitState(0);
             RenderTexture.active = null;
             sQuit = false;
+            DropDestroyedListeners();
+        }
+
+        // A new scene in the same process (tests): static events no longer call the methods of destroyed objects.
+        static void DropDestroyedListeners()
+        {
+            foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies())
+            {
+                if (a.IsDynamic || a.GetName().Name != "Assembly-CSharp") continue;
+                foreach (Type t in a.GetTypes())
+                    foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+                    {
+                        Delegate d = typeof(Delegate).IsAssignableFrom(f.FieldType) && !t.ContainsGenericParameters && !f.IsLiteral ? f.GetValue(null) as Delegate : null;
+                        if (d == null) continue;
+                        Delegate kept = null;
+                        foreach (Delegate one in d.GetInvocationList())
+                            if (!(one.Target is Object) || (Object)one.Target != null) kept = Delegate.Combine(kept, one);
+                        if (kept != d && !f.IsInitOnly) f.SetValue(null, kept);
+                    }
+            }
         }
 
         static string DefaultResourcesPath()

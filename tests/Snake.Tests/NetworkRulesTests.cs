@@ -13,9 +13,9 @@ using Xunit;
 
 namespace Snake.Tests
 {
-	// The rules the round rests on, in process: each test runs on fresh copies of the game and its stand-ins (the
-	// game keeps static events, as a new process would start), builds the main scene, plays until its snake is
-	// spawned from the game-server stand-in's answers, then hands the client events as the server would.
+	// The rules the round rests on, in process: each test runs on fresh copies of the game and its stand-ins (their
+	// statics, e.g. the game's static events, start empty as in a new process), builds the main scene, plays until its
+	// snake is spawned from the game-server stand-in's answers, then hands the client events as the server would.
 	public class NetworkRulesTests
 	{
 		static SnakeClient client;

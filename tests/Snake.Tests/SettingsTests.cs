@@ -9,7 +9,7 @@ namespace Snake.Tests
 {
 	public class SettingsTests
 	{
-		const string Settings = "GameManager/Canvas/GameGUI/SettingsGUI/";
+		const string Settings = "GameManager/Canvas/SettingsGUI/";
 
 		// Job 10: turbo side, support, restore (fails here), account link (not signed in), version taps showing the
 		// server settings applied (a local address, then the cloud), and another config key, read from enter.json again.

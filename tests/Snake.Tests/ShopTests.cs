@@ -115,7 +115,7 @@ namespace Snake.Tests
 			Assert.Contains("IsSnakePartUnlocked zebra-head\n=> True", screens[0].Replace("\r", ""));
 			Assert.Contains("GetEquippedSkinPrefabName Head\n=> zebra-head", screens[0].Replace("\r", ""));
 			Assert.Contains("GlobalHUD/HUDGold: \"50\"", screens[1]);
-			Assert.DoesNotContain("BuySnakeGUI", screens[1]);
+			Assert.DoesNotContain(BuySnake + "SnakeNameText", screens[1]);
 			Assert.Contains("IsSnakePartUnlocked dragon-tail\n=> False", screens[1].Replace("\r", ""));
 			Assert.Contains("GlobalHUD/HUDGold: \"50\"", screens[2]);
 			Assert.Contains(BuySnake + "SnakeNameText: \"Buy the Dragon tail?\"", screens[2]);

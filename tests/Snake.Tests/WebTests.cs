@@ -60,7 +60,7 @@ namespace Snake.Tests
 			NetworkManager network = Serve(data);
 			JSONObject enter = null;
 			network.StartCoroutine(HostingServer.DownloadEnterJson("https://assets.example/config/enter.json", (ok, json) => enter = json));
-			EngineHost.Wait(1);
+			WaitFor(() => enter != null);
 			HostingServer.SetConfig(enter);
 			Assert.Equal("https://snake-test.example/config/test/", HostingServer.WebserverUrl);
 			Assert.False(HostingServer.IsProduction);
@@ -82,20 +82,20 @@ namespace Snake.Tests
 			List<LeaderboardWeek> weeks = null;
 			List<LeaderboardRanking> rankings = null;
 			network.StartCoroutine(HostingServer.DownloadLeaderboardWeekList(list => weeks = list));
-			EngineHost.Wait(1);
+			WaitFor(() => weeks != null);
 			Assert.Equal(new[] { 202649L, 202648L }, weeks.Select(w => w.WeeklyId));
 			Assert.Equal(new DateTime(2026, 11, 30), weeks[0].Start);
 			Assert.Equal(new DateTime(2026, 12, 7), weeks[0].End);
 			Assert.Equal("Viper", weeks[0].Winner);
 			network.StartCoroutine(HostingServer.DownloadPastLeaderboard(weeks[0].WeeklyId, "local", list => rankings = list));
-			EngineHost.Wait(1);
+			WaitFor(() => rankings != null);
 			Assert.Equal(4, rankings.Count);
 			Assert.Equal(("Player", "fp-10001", 3, 1488), (rankings[2].Name, rankings[2].UserId, rankings[2].Ranking, rankings[2].Score));
 
 			Edit(Path.Combine(data, "weekly_history", "list_1.json"), "\"winner\": \"Mamba\", ", "");
 			weeks = new List<LeaderboardWeek>();
 			network.StartCoroutine(HostingServer.DownloadLeaderboardWeekList(list => weeks = list));
-			EngineHost.Wait(1);
+			WaitFor(() => weeks == null);
 			Assert.Null(weeks);
 			WebServerStandIn.Stop();
 		}
@@ -139,6 +139,13 @@ namespace Snake.Tests
 			foreach (string host in new[] { "assets.example", "config.example", "snake-assets.example", "snake-global.example" })
 				EngineHost.HostMap[host] = "127.0.0.1:" + WebServerStandIn.Port;
 			return new GameObject("NetworkManager").AddComponent<NetworkManager>();
+		}
+
+		// Frames until the reply came (a request keeps the frames at the clock's pace), ten seconds at most.
+		static void WaitFor(Func<bool> done)
+		{
+			for (int i = 0; i < 300 && !done(); i++)
+				EngineHost.Frame();
 		}
 
 		static void Edit(string file, string from, string to)

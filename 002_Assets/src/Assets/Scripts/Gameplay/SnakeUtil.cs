@@ -98,11 +98,11 @@ public static class SnakeUtil
 		switch (part)
 		{
 			case SnakeParts.Head:
-				return StringKeys.HEAD;
+				return StringKeys.HEAD_NAME;
 			case SnakeParts.Body:
-				return StringKeys.BODY;
+				return StringKeys.BODY_NAME;
 			default:
-				return StringKeys.TAIL;
+				return StringKeys.TAIL_NAME;
 		}
 	}
 
