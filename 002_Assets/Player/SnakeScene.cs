@@ -113,7 +113,10 @@ public static class SnakeScene
         leaderboard.PastRankingsTable.RankingEntryPrefab = UIPrefab<LeaderboardEntry>("RankingEntry");
         leaderboard.AnchoredEntry.gameObject.SetActive(false);
         Escape(leaderboard, leaderboard.Close);
-        Child(gui, "BulletinPopup").AddComponent<BulletinPopup>();
+        // The bulletin closes with its button or the back button (the scene wires both to hiding it).
+        BulletinPopup bulletin = Child(gui, "BulletinPopup").AddComponent<BulletinPopup>();
+        At(bulletin.gameObject, "CloseButton").AddComponent<Button>().onClick.AddListener(() => bulletin.gameObject.SetActive(false));
+        Escape(bulletin, () => bulletin.gameObject.SetActive(false));
         Child(gui, "RestoreUserDialog").AddComponent<RestoreUserDialog>();
         Child(gui, "ControlsTutorial").AddComponent<ControlsTutorial>();
         Child(gui, "TurboButtonTutorial").AddComponent<TurboButtonTutorial>();

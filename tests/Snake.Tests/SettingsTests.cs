@@ -53,7 +53,7 @@ namespace Snake.Tests
 		[Fact]
 		public void ChangingTheLanguageChangesTheTexts()
 		{
-			string[] screens = PlayerRun.Run("wait 5", "call GameManager.OnOpenSettings", "wait 1", "call SettingsGUI.OnLanguageSelection", "wait 1",
+			string[] screens = PlayerRun.Run("wait 5", "key Escape", "call GameManager.OnOpenSettings", "wait 1", "call SettingsGUI.OnLanguageSelection", "wait 1",
 				"screen", "call LanguageOptionsUI.OnSelectLanguage Deutsch", "call LanguageOptionsUI.Close", "screen", "quit").Split("> screen");
 			Assert.Contains("LanguageSelection/Container/LanguageEntry(Clone)/LanguageNameText: \"Deutsch\"", screens[1]);
 			Assert.Contains(Settings + "SettingsText: \"Settings\"", screens[1]);
@@ -63,14 +63,15 @@ namespace Snake.Tests
 			Assert.DoesNotContain("LanguageSelection", screens[2]);
 		}
 
-		// Job 17: the back button closes the top dialog (the language list before the settings), then the others;
+		// Job 17: the back button closes the top dialog (the bulletin, the language list before the settings), then the others;
 		// with none open the app goes to the background.
 		[Fact]
 		public void TheBackButtonClosesTheTopDialog()
 		{
-			string[] screens = PlayerRun.Run("wait 5", "call GameManager.OnOpenSettings", "wait 1", "call SettingsGUI.OnLanguageSelection", "wait 1",
+			string[] screens = PlayerRun.Run("wait 5", "key Escape", "call GameManager.OnOpenSettings", "wait 1", "call SettingsGUI.OnLanguageSelection", "wait 1",
 				"key Escape", "screen", "key Escape", "screen", "call GameManager.OnOpenIapGUI", "key Escape", "screen",
 				"call GameManager.OnShowLeaderboard", "wait 1", "key Escape", "screen", "key Escape", "quit").Split("> screen");
+			Assert.DoesNotContain("BulletinPopup", screens[1]);
 			Assert.DoesNotContain("LanguageSelection", screens[1]);
 			Assert.Contains(Settings + "SettingsText", screens[1]);
 			Assert.DoesNotContain("SettingsGUI", screens[2]);
