@@ -91,16 +91,6 @@ namespace ExitGames.Client.Photon.LoadBalancing
             }
         }
 
-        // Forgets every connection, room and console request (a fresh server, e.g. between tests); settings are read again
-        public static void Reset()
-        {
-            links.Clear();
-            rooms.Clear();
-            config = null;
-            roomCount = botCount = 0;
-            refuseNextJoin = false;
-        }
-
         private static string SourceFolder([CallerFilePath] string file = "")
         {
             return Path.GetDirectoryName(file);

@@ -1,15 +1,14 @@
 // Stand-in for Unity IAP (UnityEngine.Purchasing): no store here, so billing answers unpaid (every purchase fails, restore fails).
 using System;
 using System.Collections.Generic;
-using System.Text.Json;
 using UnityEngine;
 
 namespace UnityEngine.Purchasing
 {
 	public enum ProductType { Consumable, NonConsumable }
-	public enum PurchaseProcessingResult { Complete, Pending }
-	public enum InitializationFailureReason { PurchasingUnavailable, NoProductsAvailable }
-	public enum PurchaseFailureReason { PurchasingUnavailable, PaymentDeclined }
+	public enum PurchaseProcessingResult { Pending }
+	public enum InitializationFailureReason { PurchasingUnavailable }
+	public enum PurchaseFailureReason { PaymentDeclined }
 
 	public interface IStoreListener
 	{
@@ -116,11 +115,6 @@ namespace UnityEngine.Purchasing
 
 	public static class UnityPurchasing
 	{
-		private static int sApprovedPurchases;
-
-		/// <summary>Test hook only: lets the store approve the next purchase (the receipt still has to pass the game's own check).</summary>
-		public static void TestApproveNextPurchase() { sApprovedPurchases++; }
-
 		public static void Initialize(IStoreListener listener, ConfigurationBuilder builder)
 		{
 			var controller = new StoreController(listener);
@@ -141,20 +135,6 @@ namespace UnityEngine.Purchasing
 
 			public void InitiatePurchase(Product product)
 			{
-				if (sApprovedPurchases > 0)
-				{
-					sApprovedPurchases--;
-					product.transactionID = Guid.NewGuid().ToString();
-					string payload = JsonSerializer.Serialize(new Dictionary<string, string> {
-						{ "json", JsonSerializer.Serialize(new Dictionary<string, string> { { "productId", product.definition.storeSpecificId }, { "orderId", product.transactionID } }) },
-						{ "signature", "test-signature" } });
-					product.receipt = JsonSerializer.Serialize(new Dictionary<string, string> {
-						{ "Store", GooglePlay.Name }, { "TransactionID", product.transactionID }, { "Payload", payload } });
-					Debug.Log("Purchasing: test approved purchase of " + product.definition.id);
-					mListener.ProcessPurchase(new PurchaseEventArgs(product));
-					return;
-				}
-
 				Debug.Log("Purchasing: purchase of " + product.definition.id + " asked: not paid (no store or payment here)");
 				mListener.OnPurchaseFailed(product, PurchaseFailureReason.PaymentDeclined);
 			}

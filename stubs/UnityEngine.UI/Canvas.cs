@@ -1,7 +1,7 @@
 // Stand-in for Unity's Canvas and CanvasGroup (UnityEngine namespace, as in Unity): values kept, nothing drawn.
 namespace UnityEngine
 {
-    public enum RenderMode { ScreenSpaceOverlay = 0, ScreenSpaceCamera = 1, WorldSpace = 2 }
+    public enum RenderMode { ScreenSpaceOverlay = 0, ScreenSpaceCamera = 1 }
 
     public sealed class Canvas : Behaviour
     {

@@ -12,11 +12,10 @@ namespace UnityEngine
         public TextAsset(string text) { m_Bytes = Encoding.UTF8.GetBytes(text ?? ""); }
         internal TextAsset(byte[] bytes) { m_Bytes = bytes; }
         public string text { get { return Encoding.UTF8.GetString(m_Bytes).TrimStart('\uFEFF'); } }
-        public byte[] bytes { get { return m_Bytes; } }
         public override string ToString() { return text; }
     }
 
-    public enum FilterMode { Point = 0, Bilinear = 1 }
+    public enum FilterMode { Bilinear = 1 }
     public enum TextureFormat { RGBA32 = 4, ARGB32 = 5 }
 
     public class Texture : Object
@@ -40,8 +39,7 @@ namespace UnityEngine
     public class RenderTexture : Texture
     {
         internal RenderTexture() { }
-        public RenderTexture(int width, int height, int depth) { m_Width = width; m_Height = height; this.depth = depth; }
-        public int depth { get; set; }
+        public RenderTexture(int width, int height, int depth) { m_Width = width; m_Height = height; }
         public static RenderTexture active { get; set; }
         public void DiscardContents() { }
         public void Release() { }
@@ -50,29 +48,17 @@ namespace UnityEngine
     public class Sprite : Object
     {
         internal Sprite() { }
-        public Texture2D texture { get; internal set; }
-        public Rect rect { get; internal set; }
     }
 
     public class Shader : Object
     {
-        static readonly Dictionary<string, Shader> sShaders = new Dictionary<string, Shader>();
         internal Shader() { }
-        // Shaders are named assets: the same name gives the same shader.
-        public static Shader Find(string name)
-        {
-            Shader s;
-            if (!sShaders.TryGetValue(name, out s)) { s = new Shader(); s.name = name; sShaders[name] = s; }
-            return s;
-        }
     }
 
     public class Material : Object
     {
         Dictionary<string, object> m_Props = new Dictionary<string, object>();
         internal Material() { shader = null; }
-        public Material(Shader shader) { this.shader = shader; }
-        public Material(Material source) { shader = source.shader; m_Props = new Dictionary<string, object>(source.m_Props); name = source.name; }
         public Shader shader { get; set; }
         public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
 
@@ -93,7 +79,6 @@ namespace UnityEngine
     public class AudioClip : Object
     {
         internal AudioClip() { }
-        public float length { get; internal set; }
     }
 
     public class AnimationClip : Object

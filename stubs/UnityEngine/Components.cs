@@ -8,7 +8,6 @@ namespace UnityEngine
     {
         Material[] m_Materials = new Material[0];
         bool m_Own;
-        public bool enabled { get; set; } = true;
         // A unit-sized mesh at the transform: scaled by the world scale.
         public Bounds bounds { get { Vector3 s = transform.lossyScale; return new Bounds(transform.position, new Vector3(Math.Abs(s.x), Math.Abs(s.y), Math.Abs(s.z))); } }
         public Material[] sharedMaterials { get { return (Material[])m_Materials.Clone(); } set { m_Materials = (Material[])value.Clone(); m_Own = false; } }
@@ -111,10 +110,9 @@ namespace UnityEngine
 
     public struct AnimatorStateInfo
     {
-        internal string m_Name; internal float m_Normalized, m_Length;
+        internal string m_Name; internal float m_Normalized;
         public bool IsName(string name) { return m_Name == name || (m_Name != null && m_Name.EndsWith("." + name, StringComparison.Ordinal)); }
         public float normalizedTime { get { return m_Normalized; } }
-        public float length { get { return m_Length; } }
     }
 
     // No state machine: the state is the one last played, or the one a trigger leads to; parameters are kept.
@@ -132,7 +130,6 @@ namespace UnityEngine
             return null;
         }
         public void Play(string stateName) { Play(stateName, -1, 0f); }
-        public void Play(string stateName, int layer) { Play(stateName, layer, 0f); }
         public void Play(string stateName, int layer, float normalizedTime)
         {
             m_State = stateName;
@@ -155,7 +152,7 @@ namespace UnityEngine
         {
             AnimationClip c = Clip(m_State);
             float len = c != null ? c.length : 0f;
-            return new AnimatorStateInfo { m_Name = m_State, m_Length = len, m_Normalized = len > 0f ? (Time.time - m_StateStart) * speed / len : 0f };
+            return new AnimatorStateInfo { m_Name = m_State, m_Normalized = len > 0f ? (Time.time - m_StateStart) * speed / len : 0f };
         }
     }
 
@@ -166,9 +163,7 @@ namespace UnityEngine
         readonly Dictionary<string, AnimationClip> m_Clips = new Dictionary<string, AnimationClip>();
         AnimationClip m_Playing; float m_Start;
         public AnimationClip clip { get; set; }
-        public void AddClip(AnimationClip clip, string newName) { m_Clips[newName] = clip; }
         public AnimationClip GetClip(string name) { AnimationClip c; return m_Clips.TryGetValue(name, out c) ? c : null; }
-        public bool Play() { return clip != null && Play(clip); }
         public bool Play(string animation) { return Play(animation, PlayMode.StopSameLayer); }
         public bool Play(string animation, PlayMode mode) { AnimationClip c = GetClip(animation); return c != null && Play(c); }
         bool Play(AnimationClip c) { m_Playing = c; m_Start = Time.time; return true; }

@@ -552,11 +552,6 @@ namespace UnityEngine
         {
             foreach (InvokeEntry e in sInvokes) if (ReferenceEquals(e.mb, mb) && (name == null || e.name == name)) e.dead = true;
         }
-        internal static bool IsInvoking(MonoBehaviour mb, string name)
-        {
-            foreach (InvokeEntry e in sInvokes) if (!e.dead && ReferenceEquals(e.mb, mb) && (name == null || e.name == name)) return true;
-            return false;
-        }
         static void RunInvokes()
         {
             foreach (InvokeEntry e in sInvokes.ToArray())
@@ -581,7 +576,7 @@ namespace UnityEngine
                 return null;
             }
             Coroutine co = new Coroutine();
-            co.m_Owner = mb; co.m_Routine = routine; co.m_MethodName = methodName;
+            co.m_Owner = mb;
             co.m_Stack.Push(routine);
             sCoroutines.Add(co);
             Step(co);

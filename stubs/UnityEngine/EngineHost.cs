@@ -47,8 +47,6 @@ namespace UnityEngine
             for (int i = 0; i < frames && !sQuit; i++) EngineCore.Frame();
         }
 
-        public static bool QuitRequested { get { return sQuit; } }
-
         public static void RunConsole(TextReader input, bool echo)
         {
             string line;

@@ -15,10 +15,6 @@ namespace UnityEngine
 
         public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, false) { }
-        public GameObject(string name, params Type[] components) : this(name, false)
-        {
-            foreach (Type t in components) AddComponent(t);
-        }
         internal GameObject(string name, bool held)
         {
             m_Name = name;
@@ -70,16 +66,9 @@ namespace UnityEngine
             foreach (Component c in m_Components)
                 if (!c.m_Destroyed && c is T) results.Add((T)(object)c);
         }
-        public Component[] GetComponents(Type type)
-        {
-            List<Component> r = new List<Component>();
-            foreach (Component c in m_Components) if (!c.m_Destroyed && type.IsInstanceOfType(c)) r.Add(c);
-            return r.ToArray();
-        }
 
         public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
         public T GetComponentInChildren<T>(bool includeInactive) { return (T)(object)GetComponentInChildren(typeof(T), includeInactive); }
-        public Component GetComponentInChildren(Type type) { return GetComponentInChildren(type, false); }
         public Component GetComponentInChildren(Type type, bool includeInactive)
         {
             if (!includeInactive && !activeInHierarchy) return null;
@@ -102,12 +91,6 @@ namespace UnityEngine
             CollectInChildren(typeof(T), includeInactive, all);
             foreach (Component c in all) results.Add((T)(object)c);
         }
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false)
-        {
-            List<Component> all = new List<Component>();
-            CollectInChildren(type, includeInactive, all);
-            return all.ToArray();
-        }
         void CollectInChildren(Type type, bool includeInactive, List<Component> into)
         {
             if (!includeInactive && !activeInHierarchy) return;
@@ -126,37 +109,13 @@ namespace UnityEngine
             }
             return null;
         }
-        public T[] GetComponentsInParent<T>(bool includeInactive = false)
-        {
-            List<T> r = new List<T>();
-            for (Transform t = m_Transform; !ReferenceEquals(t, null); t = t.m_Parent)
-            {
-                if (!includeInactive && !t.m_GameObject.activeInHierarchy) continue;
-                foreach (Component c in t.m_GameObject.m_Components) if (!c.m_Destroyed && c is T) r.Add((T)(object)c);
-            }
-            return r.ToArray();
-        }
 
         // ---- messages ----
-        public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
         public void SendMessage(string methodName, object value) { SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
         public void SendMessage(string methodName, object value, SendMessageOptions options)
         {
             if (!EngineCore.SendMessage(this, methodName, value) && options == SendMessageOptions.RequireReceiver)
                 Debug.LogError("SendMessage " + methodName + " has no receiver!");
-        }
-        public void BroadcastMessage(string methodName) { BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-        public void BroadcastMessage(string methodName, object parameter) { BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver); }
-        public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options)
-        {
-            if (!Broadcast(methodName, parameter) && options == SendMessageOptions.RequireReceiver)
-                Debug.LogError("BroadcastMessage " + methodName + " has no receiver!");
-        }
-        bool Broadcast(string methodName, object parameter)
-        {
-            bool any = EngineCore.SendMessage(this, methodName, parameter);
-            foreach (Transform ch in m_Transform.m_Children.ToArray()) any |= ch.m_GameObject.Broadcast(methodName, parameter);
-            return any;
         }
 
         // ---- find ----
@@ -169,11 +128,6 @@ namespace UnityEngine
             }
             foreach (GameObject g in EngineCore.SceneObjects())
                 if (g.m_Name == name && g.activeInHierarchy) return g;
-            return null;
-        }
-        public static GameObject FindWithTag(string tag)
-        {
-            foreach (GameObject g in EngineCore.SceneObjects()) if (g.m_Tag == tag && g.activeInHierarchy) return g;
             return null;
         }
     }

@@ -6,11 +6,11 @@ namespace UnityEngine
 {
     public enum KeyCode
     {
-        None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32,
+        None = 0, Return = 13, Escape = 27, Space = 32,
         Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
         A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-        Delete = 127, UpArrow = 273, DownArrow = 274, RightArrow = 275, LeftArrow = 276,
-        RightShift = 303, LeftShift = 304, RightControl = 305, LeftControl = 306, RightAlt = 307, LeftAlt = 308,
+        UpArrow = 273, DownArrow = 274, RightArrow = 275, LeftArrow = 276,
+        LeftControl = 306,
         Mouse0 = 323, Mouse1 = 324, Mouse2 = 325
     }
 
@@ -63,7 +63,6 @@ namespace UnityEngine
             }
             throw new ArgumentException("Input Button " + buttonName + " is not setup.");
         }
-        public static bool GetButtonDown(string buttonName) { foreach (KeyCode k in ButtonKeys(buttonName)) if (GetKeyDown(k)) return true; return false; }
         public static bool GetButtonUp(string buttonName) { foreach (KeyCode k in ButtonKeys(buttonName)) if (GetKeyUp(k)) return true; return false; }
 
         public static bool GetMouseButton(int button) { return GetKey(KeyCode.Mouse0 + button); }

@@ -28,7 +28,6 @@ namespace UnityEngine
             return ReferenceEquals(a, b);
         }
         public static bool operator !=(Object a, Object b) { return !(a == b); }
-        public static implicit operator bool(Object o) { return !IsNull(o); }
         public override bool Equals(object other)
         {
             if (other == null) return IsNull(this);
@@ -48,16 +47,7 @@ namespace UnityEngine
         public static void DestroyImmediate(Object obj) { if (!IsNull(obj)) EngineCore.DestroyNow(obj); }
 
         // ---- instantiate ----
-        public static Object Instantiate(Object original) { return EngineCore.Clone(original, null, false, null); }
-        public static Object Instantiate(Object original, Transform parent) { return EngineCore.Clone(original, parent, false, null); }
-        public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace) { return EngineCore.Clone(original, parent, instantiateInWorldSpace, null); }
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) { return EngineCore.Clone(original, null, true, new InstantiatePose(position, rotation)); }
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) { return EngineCore.Clone(original, parent, true, new InstantiatePose(position, rotation)); }
         public static T Instantiate<T>(T original) where T : Object { return (T)EngineCore.Clone(original, null, false, null); }
-        public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)EngineCore.Clone(original, parent, false, null); }
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object { return (T)EngineCore.Clone(original, parent, worldPositionStays, null); }
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object { return (T)EngineCore.Clone(original, null, true, new InstantiatePose(position, rotation)); }
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object { return (T)EngineCore.Clone(original, parent, true, new InstantiatePose(position, rotation)); }
 
         // ---- find ----
         public static T FindObjectOfType<T>() where T : Object { return (T)FindObjectOfType(typeof(T)); }
@@ -89,5 +79,5 @@ namespace UnityEngine
         public InstantiatePose(Vector3 p, Quaternion r) { position = p; rotation = r; }
     }
 
-    public enum SendMessageOptions { RequireReceiver = 0, DontRequireReceiver = 1 }
+    public enum SendMessageOptions { RequireReceiver = 0 }
 }

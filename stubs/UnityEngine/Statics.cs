@@ -12,7 +12,6 @@ namespace UnityEngine
         public static float time { get; private set; }
         public static float deltaTime { get; private set; } = kStep;
         public static float unscaledTime { get; private set; }
-        public static float unscaledDeltaTime { get; private set; } = kStep;
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; private set; }
         public static float realtimeSinceStartup { get { return unscaledTime; } }
@@ -20,12 +19,11 @@ namespace UnityEngine
         internal static void Advance()
         {
             frameCount++;
-            unscaledDeltaTime = kStep;
             deltaTime = kStep * timeScale;
             time += deltaTime;
             unscaledTime += kStep;
         }
-        internal static void Reset() { time = 0f; unscaledTime = 0f; frameCount = 0; timeScale = 1f; deltaTime = kStep; unscaledDeltaTime = kStep; }
+        internal static void Reset() { time = 0f; unscaledTime = 0f; frameCount = 0; timeScale = 1f; deltaTime = kStep; }
     }
 
     public static class Debug
@@ -34,20 +32,14 @@ namespace UnityEngine
         public static void Log(object message) { Write("", message); }
         public static void LogWarning(object message) { Write("Warning: ", message); }
         public static void LogError(object message) { Write("Error: ", message); }
-        public static void LogFormat(string format, params object[] args) { Write("", string.Format(format, args)); }
         public static void LogException(Exception exception) { Write("Exception: ", exception); }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
         public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration, bool depthTest) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
     }
 
     public static class Random
     {
         static System.Random sRng = new System.Random(0);
-        static int sSeed;
-        public static void InitState(int seed) { sSeed = seed; sRng = new System.Random(seed); }
-        public static int seed { get { return sSeed; } set { InitState(value); } }
+        public static void InitState(int seed) { sRng = new System.Random(seed); }
         public static float value { get { return (float)sRng.NextDouble(); } }
         public static int Range(int min, int max) { return max <= min ? min : sRng.Next(min, max); }
         public static float Range(float min, float max) { return min + (float)sRng.NextDouble() * (max - min); }
@@ -101,7 +93,6 @@ namespace UnityEngine
         static readonly Dictionary<string, Object> sLoaded = new Dictionary<string, Object>();
 
         public static T Load<T>(string path) where T : Object { return Load(path, typeof(T)) as T; }
-        public static Object Load(string path) { return Load(path, typeof(Object)); }
         public static Object Load(string path, Type type)
         {
             GameObject prefab;
@@ -144,8 +135,8 @@ namespace UnityEngine
         internal static void Reset() { sLoaded.Clear(); }
     }
 
-    public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16 }
-    public enum ApplicationSandboxType { Unknown = 0, NotSandboxed = 1, Sandboxed = 2, SandboxBroken = 3 }
+    public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxEditor = 16 }
+    public enum ApplicationSandboxType { NotSandboxed = 1, Sandboxed = 2 }
 
     public static class Application
     {
@@ -169,10 +160,6 @@ namespace UnityEngine
     public struct LayerMask
     {
         static readonly List<string> sNames = new List<string> { "Default", "TransparentFX", "Ignore Raycast", null, "Water", "UI", null, null };
-        int m_Mask;
-        public int value { get { return m_Mask; } set { m_Mask = value; } }
-        public static implicit operator int(LayerMask mask) { return mask.m_Mask; }
-        public static implicit operator LayerMask(int intVal) { LayerMask m = new LayerMask(); m.m_Mask = intVal; return m; }
         // Project layers are numbered from 8 in the order first asked for.
         public static int NameToLayer(string layerName)
         {
@@ -190,7 +177,7 @@ namespace UnityEngine
         }
     }
 
-    public enum QueryTriggerInteraction { UseGlobal = 0, Ignore = 1, Collide = 2 }
+    public enum QueryTriggerInteraction { Ignore = 1, Collide = 2 }
 
     public static class Physics
     {
@@ -219,18 +206,14 @@ namespace UnityEngine
 
     [AttributeUsage(AttributeTargets.Field)]
     public sealed class SerializeField : Attribute { }
-    [AttributeUsage(AttributeTargets.Field)]
-    public sealed class HideInInspector : Attribute { }
     [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
-    public class HeaderAttribute : Attribute { public readonly string header; public HeaderAttribute(string header) { this.header = header; } }
+    public class HeaderAttribute : Attribute { public HeaderAttribute(string header) { } }
     [AttributeUsage(AttributeTargets.Field)]
-    public class TooltipAttribute : Attribute { public readonly string tooltip; public TooltipAttribute(string tooltip) { this.tooltip = tooltip; } }
+    public class TooltipAttribute : Attribute { public TooltipAttribute(string tooltip) { } }
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = true)]
     public sealed class RequireComponent : Attribute
     {
         public Type m_Type0, m_Type1, m_Type2;
         public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
-        public RequireComponent(Type requiredComponent, Type requiredComponent2) { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; }
-        public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3) { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; m_Type2 = requiredComponent3; }
     }
 }

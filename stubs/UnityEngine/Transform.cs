@@ -29,7 +29,6 @@ namespace UnityEngine
             get { return ReferenceEquals(m_Parent, null) ? m_LocalRotation : m_Parent.rotation * m_LocalRotation; }
             set { m_LocalRotation = Quaternion.Normalize(ReferenceEquals(m_Parent, null) ? value : Quaternion.Inverse(m_Parent.rotation) * value); }
         }
-        public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
         public Vector3 lossyScale { get { return ReferenceEquals(m_Parent, null) ? m_LocalScale : Vector3.Scale(m_Parent.lossyScale, m_LocalScale); } }
 
         public Vector3 right { get { return rotation * Vector3.right; } }
@@ -76,7 +75,6 @@ namespace UnityEngine
             }
             EngineCore.RefreshLive(m_GameObject);
         }
-        public void DetachChildren() { foreach (Transform c in m_Children.ToArray()) c.SetParent(null, true); }
 
         public int GetSiblingIndex() { return ReferenceEquals(m_Parent, null) ? EngineCore.RootIndex(this) : m_Parent.m_Children.IndexOf(this); }
         public void SetSiblingIndex(int index)
@@ -138,7 +136,6 @@ namespace UnityEngine
 
     public class UnityException : Exception
     {
-        public UnityException() { }
         public UnityException(string message) : base(message) { }
     }
 }

@@ -53,17 +53,6 @@ namespace WebServer
             sListener = null;
         }
 
-        // The game server reports a finished round of the player: best score for the leaderboard, gold picked up.
-        public static void ReportRound(string userId, int score, int gold)
-        {
-            lock (sLock)
-            {
-                if (sPlayer == null || userId != (string)sPlayer["user_id"]) return;
-                sPlayer["best_score"] = Math.Max(Long(sPlayer, "best_score"), score);
-                sPlayer["gold"] = Long(sPlayer, "gold") + gold;
-            }
-        }
-
         static async Task AcceptLoop(TcpListener listener)
         {
             while (true)

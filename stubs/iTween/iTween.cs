@@ -7,7 +7,7 @@ using UnityEngine;
 public class iTween : MonoBehaviour
 {
     public enum EaseType { linear, easeOutBack, easeOutCirc }
-    public enum LoopType { none, loop }
+    public enum LoopType { loop }
 
     private string mType;
     private float mTime = 1f, mDelay, mElapsed;
