@@ -143,7 +143,10 @@ public static class SnakeScene
         Nest(gui.HUDPanel, gui.Score, gui.HUDExitButton, gui.TurboButton, gui.ScoreMultiplierPanel.transform, gui.ScoreMultiplierDownIcon, gui.LagIcon,
             gui.ScoreChangePopup, gui.KillMessagePopup, gui.KilledByPopup, gui.NewHighscoreText);
         gui.TurboButton.gameObject.AddComponent<PointerEventListener>();
-        gui.GoldRewardPopup.gameObject.AddComponent<Animator>();
+        // The gold popup's clip ends with an event that closes it.
+        gui.GoldRewardPopup.gameObject.AddComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController(
+            new[] { new AnimationClip { name = "goldpopup", length = 2f, events = new[] { new AnimationEvent { functionName = "OnClosed", time = 2f } } } },
+            new Dictionary<string, string>());
         gui.ScoreMultiplierPopup.gameObject.AddComponent<CanvasGroup>();
         gui.StatsPanel.gameObject.AddComponent<RectTransform>();
         gui.StatsPanel.StatsEntryPrefab = UIPrefab<GameStatsEntry>("StatsEntry").gameObject;

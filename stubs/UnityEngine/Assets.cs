@@ -85,6 +85,14 @@ namespace UnityEngine
     {
         public AnimationClip() { }
         public float length { get; set; }
+        // Animation events: the clip calls these methods on its object's scripts at their times.
+        public AnimationEvent[] events { get; set; } = new AnimationEvent[0];
+    }
+
+    public class AnimationEvent
+    {
+        public string functionName { get; set; }
+        public float time { get; set; }
     }
 
     public class RuntimeAnimatorController : Object

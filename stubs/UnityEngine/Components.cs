@@ -135,6 +135,11 @@ namespace UnityEngine
             m_State = stateName;
             AnimationClip c = Clip(stateName);
             m_StateStart = Time.time - (float.IsInfinity(normalizedTime) ? 0f : normalizedTime) * (c != null ? c.length : 0f);
+            if (c != null)
+                foreach (AnimationEvent e in c.events)
+                    foreach (MonoBehaviour mb in GetComponents<MonoBehaviour>())
+                        if (EngineCore.FindMethod(mb.GetType(), e.functionName, null) != null)
+                            mb.Invoke(e.functionName, (e.time - Time.time + m_StateStart) / speed);
         }
         public void SetTime(double time) { m_StateStart = Time.time - (float)time; }
         public void SetTrigger(string name)

@@ -38,13 +38,14 @@ namespace Snake.Tests
 		public void FreeGiftOnGameOverGivesGold()
 		{
 			string data = Seed("\"skin_chance\": 0.25", "\"skin_chance\": 0");
-			string[] screens = PlayerRun.RunWith(TempFile(), data, With(Round, "screen", "click " + Over + "FreeGiftButton", "wait 1", "screen", "quit")).Split("> screen");
+			string[] screens = PlayerRun.RunWith(TempFile(), data, With(Round, "screen", "click " + Over + "FreeGiftButton", "wait 1", "screen", "wait 2", "screen", "quit")).Split("> screen");
 			Assert.Contains(Over + "FreeGiftButton/FreeGiftButtonText: \"Free gift\"", screens[1]);
 			Assert.Contains("[web] POST /user/freegift -> 200 {\"success\":true,\"result\":{\"gift\":{\"type\":\"gold\",\"gold\":50}", screens[1]);
 			Assert.Contains(Gui + "GlobalHUD/HUDGold: \"200\"", screens[2]);
 			Assert.Contains(Gui + "GoldRewardPopup/text: \"50\"", screens[2]);
 			Assert.Contains(Over + "FreeGiftMessage/FreeGiftTimeText: \"50\"", screens[2]);
 			Assert.DoesNotContain(Over + "FreeGiftButton", screens[2]);
+			Assert.DoesNotContain("GoldRewardPopup", screens[3]);    // the popup's clip closes it
 		}
 
 		// Job 8: no video is available from the ads stand-in, so no gold.
