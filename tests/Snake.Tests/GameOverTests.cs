@@ -48,15 +48,22 @@ namespace Snake.Tests
 			Assert.DoesNotContain("GoldRewardPopup", screens[3]);    // the popup's clip closes it
 		}
 
-		// Job 8: no video is available from the ads stand-in, so no gold.
+		// Job 8: the game over screen offers the video (a gift claimed lately), and the watched video adds snake.json's
+		// video_reward. The video is then used up: asked again, it is requested and plays once it loads.
 		[Fact]
-		public void RewardedVideoUnavailableGivesNoGold()
+		public void RewardedVideoOnGameOverGivesGold()
 		{
-			string output = PlayerRun.Run("wait 5", "call GameManager.OnEarnGold", "wait 2", "screen", "quit");
-			Assert.Contains("rewarded video requested (rewarded_video): none available", output);
-			Assert.Contains("AdvertManager: rewarded video Failed", output);
-			Assert.Contains(Gui + "GlobalHUD/HUDGold: \"150\"", output);
-			Assert.DoesNotContain("GoldRewardPopup", output);
+			string data = Seed("\"freegift\": 0", "\"freegift\": " + DateTimeOffset.UtcNow.ToUnixTimeSeconds());
+			string[] screens = PlayerRun.RunWith(TempFile(), data, With(Round, "screen", "click " + Over + "EarnGoldButton", "wait 0.5", "screen",
+				"call GameManager.OnEarnGold", "wait 0.5", "screen", "quit")).Split("> screen");
+			Assert.Contains(Over + "EarnGoldButton [interactable]", screens[1]);
+			Assert.Contains(Gui + "GlobalHUD/HUDGold: \"150\"", screens[1]);
+			Assert.Contains("AdvertManager: rewarded video Finished", screens[2]);
+			Assert.Contains(Gui + "GlobalHUD/HUDGold: \"170\"", screens[2]);
+			Assert.Contains(Gui + "GoldRewardPopup/text: \"20\"", screens[2]);
+			Assert.DoesNotContain(Over + "EarnGoldButton", screens[2]);
+			Assert.Contains("rewarded video requested (rewarded_video): available", screens[2]);    // the second ask
+			Assert.Contains(Gui + "GlobalHUD/HUDGold: \"190\"", screens[3]);
 		}
 
 		// Job 12: the death screenshot of a round is shared with the score and best score.

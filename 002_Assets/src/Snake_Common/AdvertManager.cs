@@ -122,6 +122,7 @@ public class AdvertManager : MonoBehaviour
         }
 
         mInstance = this;
+        Rewarded.OnAvailable += OnRewardedVideoAvailable;
         Rewarded.OnUnavailable += OnRewardedVideoUnavailable;
         Rewarded.OnCompletion += OnRewardedVideoCompletion;
         SnakeEvent.OnGameSessionEnded += OnGameSessionEnded;
@@ -133,9 +134,19 @@ public class AdvertManager : MonoBehaviour
             return;
 
         mInstance = null;
+        Rewarded.OnAvailable -= OnRewardedVideoAvailable;
         Rewarded.OnUnavailable -= OnRewardedVideoUnavailable;
         Rewarded.OnCompletion -= OnRewardedVideoCompletion;
         SnakeEvent.OnGameSessionEnded -= OnGameSessionEnded;
+    }
+
+    private void OnRewardedVideoAvailable(string placementId)
+    {
+        if (!mPlayVideoWhenReady)
+            return;
+
+        mPlayVideoWhenReady = false;
+        Rewarded.Show(placementId);
     }
 
     private void OnRewardedVideoUnavailable(string placementId)
