@@ -81,6 +81,17 @@ namespace Snake.Tests
 			client.OnEvent(e);
 		}
 
+		// A region server that does not answer reports no time (the cloud path then does not pick it), not 0.
+		[Fact]
+		public void APingThatFailsAtOnceReportsNoTime()
+		{
+			EngineHost.Reset();
+			Pinger pinger = Pinger.Create();
+			pinger.Ping("nowhere.example:5055");
+			Assert.True(pinger.isDone);
+			Assert.Equal(int.MaxValue, pinger.time);
+		}
+
 		[Fact]
 		public void RoomPropertiesGiveTheScoringAndSpeedTables() { InFreshGame(RoomPropertiesGiveTheScoringAndSpeedTablesBody); }
 
@@ -130,6 +141,12 @@ namespace Snake.Tests
 			Assert.Null(Food.GetByID(500));
 			Assert.Same(Food.GetByID(501), Food.GetByPosition(new Vector3(5.5f, 0f, 6.5f)));
 			Assert.Equal(1, Food.numFood);
+
+			// two foods on one tile (a view behind the server's): both are placed, the tile answers the later one
+			Send(EventCode.SpawnFood, local.ID, tick + 4, new[] { 2, 503, 9 << 16 | 9, 504, 9 << 16 | 9, 0 });
+			local.ExecEventData(tick + 4, (byte)EventCode.SpawnFood);
+			Assert.Equal(2, Food.numFood);
+			Assert.Same(Food.GetByID(504), Food.GetByPosition(new Vector3(9.5f, 0f, 9.5f)));
 		}
 
 		[Fact]
@@ -151,6 +168,40 @@ namespace Snake.Tests
 				segment = segment.Next;
 			}
 			Assert.Null(segment);
+
+			// an effect's straight runs up to (not into) the fourth segment: the two before it, then it stops
+			var runs = new System.Collections.Generic.List<SnakeSegment[]>();
+			SnakeSegment fourth = other.snakeHead.Next.Next.Next;
+			new GameObject("Effect").AddComponent<Ralradex.Snake.Effect.StretchObjectAlongSegments>()
+				.EnumerateStraightSegments(other.snakeHead, fourth, (start, end) => runs.Add(new[] { start, end }));
+			Assert.Equal(2, runs.Count);
+			Assert.Same(other.snakeHead.Next, runs[0][1]);
+			Assert.Same(fourth.Prev, runs[1][1]);
+		}
+
+		[Fact]
+		public void ACachedSnakeSpawnedAgainIsStillFollowed() { InFreshGame(ACachedSnakeSpawnedAgainIsStillFollowedBody); }
+
+		static void ACachedSnakeSpawnedAgainIsStillFollowedBody()
+		{
+			Send(EventCode.SpawnPlayer, 77, local.MaxMoveTick, "Other", (byte)1, 1, 101, 201, 5, 4f, (byte)0, 10.5f, 10.5f, (byte)0, new byte[0]);
+			SnakePlayer other = PlayerManager.GetPlayerByActorID(77);
+			EngineHost.Wait(2.5f);    // no word of it for 2 s: put aside in the cache
+			Assert.Equal(1, PlayerManager.numCachedPlayers);
+			Send(EventCode.SpawnPlayer, 77, local.MaxMoveTick, "Other", (byte)1, 1, 101, 201, 5, 4f, (byte)0, 10.5f, 10.5f, (byte)0, new byte[0]);
+			Assert.Same(other, PlayerManager.GetPlayerByActorID(77));
+			Assert.Equal(0, PlayerManager.numCachedPlayers);
+
+			// when it leaves, the game lets go of what was kept for it
+			int tick = local.MaxMoveTick + 50;
+			Send(EventCode.SnakeScore, 77, tick, 9);
+			ClientPlayer otherClient = NetworkManager.GetOrCreateRemotePlayer(77, "Other");
+			Assert.True(otherClient.HasEventData(tick, (byte)EventCode.SnakeScore));
+			var leave = new EventData { Code = 254 };
+			leave.Parameters[ParameterCode.ActorNr] = 77;
+			client.OnEvent(leave);
+			EngineHost.Wait(0.5f);
+			Assert.False(otherClient.HasEventData(tick, (byte)EventCode.SnakeScore));
 		}
 
 		[Fact]
@@ -180,15 +231,30 @@ namespace Snake.Tests
 			cache.AddItem(1, "a");
 			cache.AddItem(2, "b");
 			cache.AddItem(1, "a");      // 1 is the newest again
-			cache.AddItem(3, "c");      // full: the oldest, 2, goes
+			cache.AddItem(3, "c");      // full: all three kept
+			Assert.Empty(removed);
+			cache.AddItem(4, "d");      // one over: the oldest, 2, goes
 			Assert.Equal(new[] { "b" }, removed);
 			Assert.True(cache.Contains(1));
 
 			cache.OnAllowRemoval = value => value != "a";
-			cache.AddItem(4, "d");      // the oldest, 1, is held
-			Assert.Equal(3, cache.Count);
+			cache.AddItem(5, "e");      // the oldest, 1, is held
+			Assert.Equal(4, cache.Count);
 			Assert.Equal("a", cache.GetItem(1));
 			Assert.False(cache.Contains(1));
+		}
+
+		// Clear reports each item once and empties the cache, though the callback leaves the cache alone.
+		[Fact]
+		public void FixedCacheClearReportsEachItemAndEmpties()
+		{
+			var removed = new System.Collections.Generic.List<string>();
+			var cache = new FixedCache<int, string>(3) { OnItemRemoved = removed.Add };
+			cache.AddItem(1, "a");
+			cache.AddItem(2, "b");
+			Assert.True(System.Threading.Tasks.Task.Run(() => cache.Clear()).Wait(5000), "Clear did not return");
+			Assert.Equal(new[] { "b", "a" }, removed);
+			Assert.Equal(0, cache.Count);
 		}
 	}
 }

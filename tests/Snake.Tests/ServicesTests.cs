@@ -97,7 +97,20 @@ namespace Snake.Tests
 			string second = PlayerRun.RunWith(prefs, null, "wait 5", "quit");
 			Assert.DoesNotContain("/account/user", second);
 			Assert.Contains("FPID loaded: fp-10001", second);
+			Assert.Contains("FunPlusID: FPID fp-10001\n", second.Replace("\r", ""));    // the SDK is told the loaded id
 			Assert.Contains("[web] POST /user/info -> 200", second);
+		}
+
+		// A web server that cannot be reached is asked for the FPID again after a pause, not at once.
+		[Fact]
+		public void AnUnreachableServerIsAskedForTheFpidAgainAfterAPause()
+		{
+			string data = PlayerRun.CopyOfWebData();
+			string enter = Path.Combine(data, "enter.json");
+			File.WriteAllText(enter, File.ReadAllText(enter).Replace("https://snake-global.example", "http://localhost:1"));
+			string output = PlayerRun.RunWith(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName()), data, "wait 5", "quit");
+			int tries = output.Split("http://localhost:1/account/user failed").Length - 1;
+			Assert.InRange(tries, 2, 4);
 		}
 	}
 }

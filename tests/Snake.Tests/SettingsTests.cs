@@ -81,6 +81,40 @@ namespace Snake.Tests
 			Assert.DoesNotContain("moveTaskToBack", screens[3]);
 		}
 
+		// Screens taken down (their scripts destroyed, as by a scene change) stop listening: the language list to a language picked, the past weeks
+		// to a week picked and to the language, a past week's table to the language.
+		[Fact]
+		public void ScreensTakenDownStopListening()
+		{
+			EngineHost.Reset();
+			new GameObject("LocaleManager").AddComponent<LocaleManager>();
+			LanguageOptionsUI options = new GameObject("LanguageSelection").AddComponent<LanguageOptionsUI>();
+			LeaderboardHistoryUI weeks = new GameObject("WeekListTable").AddComponent<LeaderboardHistoryUI>();
+			LeaderboardTable table = new GameObject("PastRankingsTable").AddComponent<LeaderboardTable>();
+			LanguageEntry language = new GameObject("LanguageEntry").AddComponent<LanguageEntry>();
+			LeaderboardWeekUI week = new GameObject("WeekEntry").AddComponent<LeaderboardWeekUI>();
+			language.LanguageNameText.text = "Deutsch";
+			EngineHost.Frame();
+			LanguageEntry[] entries = options.Container.GetComponentsInChildren<LanguageEntry>();
+			Assert.Equal(2, entries.Length);
+			UnityEngine.Object.DestroyImmediate(options);
+			UnityEngine.Object.DestroyImmediate(weeks);
+			UnityEngine.Object.DestroyImmediate(table);
+			try
+			{
+				language.Button.onClick.Invoke();
+				week.Button.onClick.Invoke();
+				SmartLocalization.LanguageManager.Instance.ChangeLanguage("de-DE");
+				Assert.Equal(new[] { true, false }, entries.Select(entry => entry.isSelected));
+				Assert.Equal("Week", weeks.WeekLabel.text);
+				Assert.Equal("Rank", table.RankText.text);
+			}
+			finally
+			{
+				SmartLocalization.LanguageManager.Instance.ChangeLanguage("en-US");
+			}
+		}
+
 		// The confirm dialog answers once: false on cancel, true on OK, and closes.
 		[Fact]
 		public void AConfirmDialogCallsBackOnOkAndNotOnCancel()

@@ -101,6 +101,27 @@ namespace Snake.Tests
 			Assert.DoesNotContain("SettingsGUI", screens[2]);
 		}
 
+		// Store data naming an unknown skin and lacking the tails: the rest is listed, tabs and the owned filter work.
+		// A player with only the default skin has no other to draw at random.
+		[Fact]
+		public void StoreDataWithAnUnknownSkinOrAMissingSectionStillGivesAWorkingShop()
+		{
+			string data = PlayerRun.CopyOfWebData();
+			string store = Path.Combine(data, "store.json");
+			File.WriteAllText(store, File.ReadAllText(store).Replace("\"robot-body\",", "\"no-such-skin\",")
+				.Replace(",\n\t\"skin_tail\": [\"classic-tail\", \"zebra-tail\", \"robot-tail\", \"dragon-tail\"]", ""));
+			string output = Run(data, "wait 5", "call GameManager.OnSnakeShop", "wait 1", "screen", "call ShopGUI.OnViewTails",
+				"toggle " + Shop + "OwnedFilter on", "call ShopGUI.OnViewHeads", "wait 1", "screen", "call GameManager.GetRandomUnlockedSkin false", "quit");
+			string[] screens = output.Split("> screen");
+			Assert.Contains("Invalid skin: no-such-skin", screens[0]);
+			Assert.Contains(Shop + "FeaturedPanel/FeaturedContainer/ShopEntry(Clone)/nameText: \"Dragon\"", screens[1]);
+			Assert.Contains(Shop + "TitleText: \"Skins\"", screens[1]);
+			Assert.Contains(Equipped("Classic"), screens[2].Replace("\r", ""));
+			Assert.DoesNotContain("nameText: \"Zebra\"", screens[2]);
+			Assert.DoesNotContain("Exception", output);
+			Assert.DoesNotContain("failed", output);
+		}
+
 		// Issue 6: the buy dialog (opened as the shop entry's buy branch opens it) takes the price in gold and
 		// unlocks and equips the skin; with too little gold nothing is taken and nothing unlocked.
 		[Fact]

@@ -136,6 +136,7 @@ public class PurchaseManager : MonoBehaviour, IStoreListener
 			else
             {
 				Debug.Log("BuyProductID: FAIL. Not purchasing product, either is not found or is not available for purchase");
+				InvokePurchaseResultCallback(productId, false, true);
             }
 		}
 		else

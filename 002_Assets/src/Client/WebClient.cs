@@ -48,7 +48,7 @@ namespace Ralradex.Snake.WebClient
             Dictionary<string, string> headers = new Dictionary<string, string>();
             headers["Content-Type"] = "application/json";
 
-            WWW www = new WWW(url, postData, headers);
+            using WWW www = new WWW(url, postData, headers);
             yield return www;
 
             Result result = new Result();

@@ -32,6 +32,10 @@ public class LanguageOptionsUI : MonoBehaviour {
 		}
 	}
 
+	void OnDestroy() {
+		LanguageEntry.OnSelectLanguage -= OnSelectLanguage;
+	}
+
 	private void OnSelectLanguage(string languageName) {
 		foreach (LanguageEntry entry in languageEntries)
 			entry.SetSelected(languageName == entry.LanguageNameText.text);

@@ -211,7 +211,7 @@ public class GameManager : MonoBehaviour
 
     public static string GetEquippedSkinPrefabName(SnakeParts part)
     {
-        if (mTrialSkinIndex != -1)
+        if (mTrialSkinIndex != -1 && mTrialSkinIndex < SnakeAssets.GetModels((int)part).Length)
         {
             return SnakeAssets.GetModels((int)part)[mTrialSkinIndex].name;
         }
@@ -255,7 +255,7 @@ public class GameManager : MonoBehaviour
 
     public static int GetRandomPlayerColorIndex()
     {
-        return UnityEngine.Random.Range(0, mInstance.PlayerColors.Length - 1);
+        return UnityEngine.Random.Range(0, mInstance.PlayerColors.Length);
     }
 
     public static Color GetPlayerColor(int index)
@@ -371,7 +371,7 @@ public class GameManager : MonoBehaviour
 
         if (lockedSkins.Count > 0)
         {
-            var randomLockedSkin = lockedSkins[UnityEngine.Random.Range(0, lockedSkins.Count - 1)].name;
+            var randomLockedSkin = lockedSkins[UnityEngine.Random.Range(0, lockedSkins.Count)].name;
             return SnakeAssets.FindIndexOfSnakePart(0, randomLockedSkin);
         }
 
@@ -408,7 +408,10 @@ public class GameManager : MonoBehaviour
             }
         }
 
-        return skinList[UnityEngine.Random.Range(0, skinList.Count - 1)];
+        if (skinList.Count == 0)
+            return null;
+
+        return skinList[UnityEngine.Random.Range(0, skinList.Count)];
     }
 
     public static void AddUnlockedSnakePart(StoreItemInfo itemInfo)
@@ -835,6 +838,16 @@ public class GameManager : MonoBehaviour
         if (player != null)
         {
             player.Initialize(clientPlayer, playerColor, snakeSkinIds, streamReader);
+            // re-attach what OnPlayerRemoved took off (once: -= first)
+            player.OnPlayerGameOver -= OnPlayerGameOver;
+            player.OnPlayerGameOver += OnPlayerGameOver;
+            player.OnPlayerDestroyed -= OnPlayerDestroyed;
+            player.OnPlayerDestroyed += OnPlayerDestroyed;
+            if (clientPlayer.IsLocal)
+            {
+                player.OnScoreChanged -= OnPlayerScoreChanged;
+                player.OnScoreChanged += OnPlayerScoreChanged;
+            }
         }
         else
         {

@@ -62,7 +62,7 @@ public static class HostingServer
 
     public static IEnumerator DownloadConfigJson(Action<JSONObject> onComplete)
     {
-        WWW www = CreateWWW(HostingServer.ConfigJson);
+        using WWW www = CreateWWW(HostingServer.ConfigJson);
         var serviceName = HostingServer.ConfigJson;
         IxnelixRUMEvent.Instance.Clear(serviceName);
         IxnelixRUMEvent.Instance.AddProperty(serviceName, "serviceName", serviceName);
@@ -98,7 +98,7 @@ public static class HostingServer
 
     public static IEnumerator DownloadFile(string fileName, Action<bool, WWW> OnComplete)
     {
-        WWW www = CreateWWW(fileName);
+        using WWW www = CreateWWW(fileName);
         var serviceName = fileName;
         IxnelixRUMEvent.Instance.Clear(serviceName);
         IxnelixRUMEvent.Instance.AddProperty(serviceName, "serviceName", serviceName);
@@ -152,7 +152,7 @@ public static class HostingServer
     public static IEnumerator DownloadEnterJson(string url,Action<bool, JSONObject> onComplete)
     {
         bool success = false;
-        WWW www = new WWW(url);
+        using WWW www = new WWW(url);
 		
 		Debug.Log("DownloadEnterJson: " + url);
         yield return www;
@@ -273,7 +273,7 @@ public static class HostingServer
             yield break;
         }
         string url = AssetsUrl + LeaderboardHistoryUrl + config + "/" + region + "/" + LeaderboardHistoryJson;
-        WWW www = new WWW(url);
+        using WWW www = new WWW(url);
         yield return www;
         if (string.IsNullOrEmpty(www.error) && !string.IsNullOrEmpty(www.text))
         {
@@ -296,7 +296,7 @@ public static class HostingServer
     {
         string config = GetLeaderboardConfig();
         string url = AssetsUrl + LeaderboardHistoryUrl + config + "/" + region + "/" + weekId + "/page_1.json";
-        WWW www = new WWW(url);
+        using WWW www = new WWW(url);
         yield return www;
         List<LeaderboardRanking> rankingList = null;
         if (string.IsNullOrEmpty(www.error))
@@ -321,7 +321,7 @@ public static class HostingServer
     {
         string jsonName = "list_" + weekListId + ".json";
         string url = AssetsUrl + LeaderboardHistoryUrl + config + "/" + region + "/" + jsonName;
-        WWW www = new WWW(url);
+        using WWW www = new WWW(url);
         yield return www;
         List<LeaderboardWeek> weekList = null;
         if (string.IsNullOrEmpty(www.error) && !string.IsNullOrEmpty(www.text))

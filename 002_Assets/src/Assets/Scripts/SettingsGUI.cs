@@ -320,7 +320,7 @@ public class SettingsGUI : MonoBehaviour
 
     void OnGooglePlayOAuthResult(string token, System.Action<object> onResult)
     {
-        bindId = token;
+        bindId = string.IsNullOrEmpty(token) ? null : token;
 
         if (string.IsNullOrEmpty(token))
         {

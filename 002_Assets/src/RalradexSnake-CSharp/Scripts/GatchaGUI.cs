@@ -230,6 +230,11 @@ public class GatchaGUI : MonoBehaviour {
 		EquipToggle.isOn = true;
 	}
 
+	private void OnDestroy() {
+
+		LocaleManager.OnChangeLanguage -= OnChangeLanguage;
+	}
+
 	private void OnChangeLanguage(string language) {
 
 		GoButtonText.text = LocaleManager.instance.GetString(StringKeys.SPIN);
@@ -361,7 +366,7 @@ public class GatchaGUI : MonoBehaviour {
 
 		ScreenshotScene.SetActive(false);
 
-		string snakePartName = string.Format(LocaleManager.instance.GetString(SnakeUtil.GetPartNameStringKey(mSkinDetails.skinPart)), mSkinDetails.prefab.GetComponent<StoreItemInfo>().DisplayName);
+		string snakePartName = string.Format(LocaleManager.instance.GetString(SnakeUtil.GetPartNameStringKey(mSkinDetails.skinPart)), LocaleManager.instance.GetStringLiteralKey(mSkinDetails.prefab.GetComponent<StoreItemInfo>().DisplayName));
 		string messageText = string.Format(LocaleManager.instance.GetString(StringKeys.SHARE_NEW_SKIN), snakePartName);
 
 		GameManager.ShareImageOnSocialNetwork(messageText, texture);

@@ -27,6 +27,12 @@ public class LeaderboardHistoryUI : MonoBehaviour
         PastRankingsTable.gameObject.SetActive(false);
     }
 
+    void OnDestroy()
+    {
+        LocaleManager.OnChangeLanguage -= OnChangeLanguage;
+        LeaderboardWeekUI.OnSelectWeek -= OnSelectWeekEntry;
+    }
+
     void OnDisable()
     {
         PastRankingsTable.gameObject.SetActive(false);

@@ -50,6 +50,11 @@ public class LeaderboardTable : MonoBehaviour
         OnChangeLanguage(null);
         CloseButton.onClick.AddListener(Close);
     }
+
+    void OnDestroy()
+    {
+        LocaleManager.OnChangeLanguage -= OnChangeLanguage;
+    }
     
     // --- locale ---
     #region // --- locale

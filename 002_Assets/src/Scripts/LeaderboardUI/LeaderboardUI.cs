@@ -149,6 +149,11 @@ public class LeaderboardUI : MonoBehaviour
         leaderboardScrollRect.onValueChanged.AddListener (OnScrollLeaderboard);
     }
 
+    void OnDestroy()
+    {
+        LocaleManager.OnChangeLanguage -= OnChangeLanguage;
+    }
+
     // --- locale ---
     #region // --- locale
     void OnChangeLanguage(string language)

@@ -993,13 +993,13 @@ public class SnakePlayer : MonoBehaviour
 				Vector3 diff = prevSegment.Position - segment.Corner.TurnAt;
 				if (segment.Corner.CurrentDirection.x != 0)
 				{
-					segment.Position.x = segment.Corner.TurnAt.x - segment.Corner.CurrentDirection.x * (1 - Mathf.Abs(diff.y));
-					segment.Position.y = segment.Corner.TurnAt.y;
+					segment.Position.x = segment.Corner.TurnAt.x - segment.Corner.CurrentDirection.x * (1 - Mathf.Abs(diff.z));
+					segment.Position.z = segment.Corner.TurnAt.z;
 				}
 				else
 				{
 					segment.Position.x = segment.Corner.TurnAt.x;
-					segment.Position.y = segment.Corner.TurnAt.y - segment.Corner.CurrentDirection.y * (1 - Mathf.Abs(diff.x));
+					segment.Position.z = segment.Corner.TurnAt.z - segment.Corner.CurrentDirection.z * (1 - Mathf.Abs(diff.x));
 				}
 				segment.Direction = segment.Corner.CurrentDirection;
 			}
@@ -1137,7 +1137,7 @@ public class SnakePlayer : MonoBehaviour
 				{
 					PassTurnInfoToNextSegment(segment.Next);
 				}
-				segment.Next.Corner = segment.Corner;
+				segment.Next.Corner = segment.Corner.Copy();
 			}
 		}
 		segment.TurnedAt = segment.Corner.TurnAt;
@@ -1718,7 +1718,7 @@ public class SnakePlayer : MonoBehaviour
 		}
 		else
 		{
-			wcTurnAt = GetTurningPoint(mSnakeHead.Position.x, direction.x);
+			wcTurnAt = GetTurningPoint(mSnakeHead.Position.x, mSnakeHead.Direction.x);
 			if (wcTurnAt <= mapBounds.xMin || wcTurnAt >= mapBounds.xMax)
 			{
 				return false;
@@ -2008,7 +2008,7 @@ public class SnakePlayer : MonoBehaviour
 		sHelperVec1 = otherCollider.transform.position + otherCollider.center;
 
 		// 碰撞方違 Size
-		Vector3 otherColliderSize = Vector3.one;
+		Vector3 otherColliderSize = otherCollider.size;
 		if (otherCollider.tag != MapBorderTag)
 		{
 			SnakePlayer otherPlayer = otherCollider.GetComponentInParent<SnakePlayer>();
@@ -2046,7 +2046,7 @@ public class SnakePlayer : MonoBehaviour
 			}
 		}
 
-		return CheckBoxBoxOverlap2D(sHelperVec1, Vector3.Scale(otherCollider.size, otherColliderSize), sHelperVec2, mHeadCollider.size);
+		return CheckBoxBoxOverlap2D(sHelperVec1, otherColliderSize, sHelperVec2, mHeadCollider.size);
 	}
 
 	private bool CheckBoxBoxOverlap2D(Vector3 center1, Vector3 size1, Vector3 center2, Vector3 size2)
@@ -2423,7 +2423,7 @@ public class SnakePlayer : MonoBehaviour
 
 			if (found)
 			{
-				int rotation = (int)(Random.value * 3f);
+				int rotation = Random.Range(0, 4);
 				Quaternion q = Quaternion.Euler(0, rotation * 90, 0);
 				Vector3 direction = q * Vector3.forward;
 				Vector3 position = new Vector3(

@@ -137,9 +137,9 @@ public class FunplusSDKManager : MonoBehaviour
 		}
 
 		//try to access player prefs for authID
-		_funplusId = PlayerPrefs.GetString (FunplusIDKey, string.Empty);
-		_sid = PlayerPrefs.GetString (FunplusSIDKey, string.Empty);
-		if (string.IsNullOrEmpty (_funplusId) || string.IsNullOrEmpty (_sid)) {
+		string funplusId = PlayerPrefs.GetString (FunplusIDKey, string.Empty);
+		string sid = PlayerPrefs.GetString (FunplusSIDKey, string.Empty);
+		if (string.IsNullOrEmpty (funplusId) || string.IsNullOrEmpty (sid)) {
 			//new auth ID needed because user cleared data or it's the first launch
 			if (Application.isMobilePlatform) {
 				LoadUserIDsFromWebServer ();
@@ -149,8 +149,8 @@ public class FunplusSDKManager : MonoBehaviour
 			}
 		} else {
 			//authID was loaded from PlayerPrefs
-			Debug.Log ("FPID loaded: " + _funplusId);
-			OnGetFPIDSuccess (_funplusId, _sid);
+			Debug.Log ("FPID loaded: " + funplusId);
+			OnGetFPIDSuccess (funplusId, sid);
 		}
 	}
 
@@ -170,7 +170,7 @@ public class FunplusSDKManager : MonoBehaviour
 	{
 		if (!result.success) {
 			OnGetFPIDFailure (" ErrorCode: " + result.errorCode + " ErrorMsg: " + result.errorDescription);
-			LoadUserIDsFromWebServer ();
+			Invoke ("LoadUserIDsFromWebServer", 2f);
 			return;
 		}
 

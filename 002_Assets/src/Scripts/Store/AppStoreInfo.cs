@@ -97,7 +97,7 @@ public class AppStoreInfo : MonoBehaviour
 
 	private IEnumerator RetrieveStoreInfo()
 	{
-		WWW www = new WWW("https://itunes.apple.com/lookup?id=" + WWW.EscapeURL(AppId));
+		using WWW www = new WWW("https://itunes.apple.com/lookup?id=" + WWW.EscapeURL(AppId));
 		yield return www;
 		if (!string.IsNullOrEmpty(www.error))
 		{

@@ -162,7 +162,7 @@ public class SnakeAssets : MonoBehaviour
 		var snakeSkin = new GameObject[3];
 		var success = true;
 		do {
-			var index = (int)(Random.value * mInstance.Heads.Length);
+			var index = Random.Range(0, mInstance.Heads.Length);
 			success = mInstance.Heads[index] == mInstance.DefaultSkin[(int)SnakeParts.Head];
 			snakeSkin[(int)SnakeParts.Head] = mInstance.Heads[index];
 			snakeSkin[(int)SnakeParts.Body] = mInstance.Bodies[index];
@@ -174,9 +174,9 @@ public class SnakeAssets : MonoBehaviour
 	public static GameObject GetRandomPart(SnakeParts part)
 	{
 		switch (part) {
-		case SnakeParts.Head: return mInstance.Heads[(int)(Random.value * mInstance.Heads.Length)];
-		case SnakeParts.Body: return mInstance.Bodies[(int)(Random.value * mInstance.Bodies.Length)];
-		case SnakeParts.Tail: return mInstance.Tails[(int)(Random.value * mInstance.Tails.Length)];
+		case SnakeParts.Head: return mInstance.Heads[Random.Range(0, mInstance.Heads.Length)];
+		case SnakeParts.Body: return mInstance.Bodies[Random.Range(0, mInstance.Bodies.Length)];
+		case SnakeParts.Tail: return mInstance.Tails[Random.Range(0, mInstance.Tails.Length)];
 		}
 		return null;
 	}

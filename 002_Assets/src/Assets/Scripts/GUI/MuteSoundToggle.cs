@@ -25,6 +25,10 @@ public class MuteSoundToggle: MonoBehaviour {
 		toggle.isOn = AudioListener.volume > 0f;
 	}
 
+	void OnDestroy() {
+		OnToggleSound -= OnUpdateState;
+	}
+
 	void OnValueChanged(bool enable) {
 		AudioListener.volume = toggle.isOn? 1: 0;
 		if (OnToggleSound != null) {

@@ -173,9 +173,9 @@ public class RoomRankingUI : MonoBehaviour {
 
 			gameObject.SetActive(true);
 			localRankEntry.gameObject.SetActive(true);
-			OnUpdateLocalRanking(player);
-
 			ResetEntries();
+
+			OnUpdateLocalRanking(player);
 		}
 	}
 
@@ -251,7 +251,8 @@ public class RoomRankingUI : MonoBehaviour {
 				var entry = GetOldestEntry();
 				entry.SetDetails(0, UnknownName, -1);
 				entry.rank = i;
-				unusedEntries.Add(entry);
+				if (!unusedEntries.Contains(entry))
+					unusedEntries.Add(entry);
 			}
 			UpdateRankingOrders();
 		}

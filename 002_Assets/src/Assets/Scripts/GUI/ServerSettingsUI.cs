@@ -50,6 +50,11 @@ public class ServerSettingsUI : MonoBehaviour
         LoadingUI.OnCompleted += OnLoadingCompleted;
     }
 
+    void OnDestroy()
+    {
+        LoadingUI.OnCompleted -= OnLoadingCompleted;
+    }
+
     void OnEnable() {
         if (HostingServer.serverJson == null) return;
         ServerDropdown.ClearOptions();

@@ -74,7 +74,7 @@ public class Food : MonoBehaviour
                     var oldKey = SnakeUtil.WorldPositionToTileHashKey(f.mTransform.position, MapManager.MapWidth, MapManager.MapHeight);
                     mFoodsMap.Remove(oldKey);
                     f.mTransform.position = position;
-                    mFoodsMap.Add(key, f);
+                    mFoodsMap[key] = f;
                 }
                 f.MoveTick = syncNum;
             }
@@ -97,7 +97,7 @@ public class Food : MonoBehaviour
         f._type = foodType;
         f.MoveTick = syncNum;
         mFoods.Add(id, f);
-        mFoodsMap.Add(key, f);
+        mFoodsMap[key] = f;
 
         f.mTransform.position = position;
         f.mTransform.localScale = Vector3.zero;

@@ -75,6 +75,11 @@ public class GameOverUI : MonoBehaviour {
 		OnChangeLanguage(null);
 	}
 
+	void OnDestroy() {
+		LocaleManager.OnChangeLanguage -= OnChangeLanguage;
+		GameManager.OnGoldChanged -= OnGoldChanged;
+	}
+
 	void OnChangeLanguage(string language) {
 		ScoreText.text = LocaleManager.instance.GetString(StringKeys.SCORE);
 		WatchAdsButtonText.text = LocaleManager.instance.GetString(StringKeys.EARN);

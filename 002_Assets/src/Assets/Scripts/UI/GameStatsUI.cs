@@ -138,6 +138,10 @@ public class GameStatsUI : MonoBehaviour {
 		OnChangeLanguage(null);
 	}
 
+	void OnDestroy() {
+		LocaleManager.OnChangeLanguage -= OnChangeLanguage;
+	}
+
 	void OnChangeLanguage(string language) {
 		TitleText.text = LocaleManager.instance.GetString(StringKeys.STATS);
 		SetEntryName(GameStatsEntries.Rank, LocaleManager.instance.GetString(StringKeys.RANK));

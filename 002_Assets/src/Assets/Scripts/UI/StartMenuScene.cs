@@ -72,7 +72,7 @@ public class StartMenuScene : MonoBehaviour {
 		if (enable) {
 			GameGUI.RotateSkinPreview(SnakePreview);
 		} else {
-			iTween.RotateTo(SnakePreview, Vector3.zero, 1);
+			iTween.RotateTo(SnakePreview, Vector3.zero, resetDuration);
 		}
 	}
 

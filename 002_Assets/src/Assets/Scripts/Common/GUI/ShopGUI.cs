@@ -40,10 +40,10 @@ public class ShopGUI : MonoBehaviour
 
 	private Vector2 DefaultContentPosition;
 
-	private ShopEntry[] featuredEntries;
-	private ShopEntry[] headEntries;
-	private ShopEntry[] bodyEntries;
-	private ShopEntry[] tailEntries;
+	private ShopEntry[] featuredEntries = new ShopEntry[0];
+	private ShopEntry[] headEntries = new ShopEntry[0];
+	private ShopEntry[] bodyEntries = new ShopEntry[0];
+	private ShopEntry[] tailEntries = new ShopEntry[0];
 	private ShopEntry[] accessoryEntries;
 
 	private SnakeParts currentTab;
@@ -88,9 +88,11 @@ public class ShopGUI : MonoBehaviour
 
 	public void EnableShopInteraction(bool enabled)
 	{
-		foreach (SnakeParts part in new SnakeParts[] { SnakeParts.Head, SnakeParts.Body, SnakeParts.Tail }) {
+		foreach (SnakeParts part in new SnakeParts[] { SnakeParts.Count, SnakeParts.Head, SnakeParts.Body, SnakeParts.Tail }) {
 			ShopEntry[] entries = headEntries;
-			if (part == SnakeParts.Body)
+			if (part == SnakeParts.Count)
+				entries = featuredEntries;
+			else if (part == SnakeParts.Body)
 				entries = bodyEntries;
 			else if (part == SnakeParts.Tail)
 				entries = tailEntries;
@@ -352,12 +354,12 @@ public class ShopGUI : MonoBehaviour
 
 	private ShopEntry[] CreateShopEntries(GameObject shopEntryPrefab, Transform container, List<object> skinIds)
 	{
-		var entries = new ShopEntry[skinIds.Count];
+		var entries = new List<ShopEntry>();
 		for (var i = 0; i < skinIds.Count; i++) {
 			SkinPartDetails details;
 			if (SnakeAssets.GetSkinPartDetails((string)skinIds[i], out details)) {
 				var entry = CreateShopEntry(shopEntryPrefab, container, details.skinPart, details.skinIndex, OwnedFilter.isOn);
-				entries[i] = entry;
+				entries.Add(entry);
 
 				foreach (var defaultSkinPart in SnakeAssets.defaultSkin) {
 					if (entry.itemInfo.ItemID == defaultSkinPart.GetComponent<StoreItemInfo>().ItemID) {
@@ -369,7 +371,7 @@ public class ShopGUI : MonoBehaviour
 				Debug.LogError("Invalid skin: " + (string)skinIds[i]);
 			}
 		}
-		return entries;
+		return entries.ToArray();
 	}
 
 	void OnEquipSkin(ShopEntry entry)

@@ -41,6 +41,7 @@ public class ConfirmDialog : MonoBehaviour
     {
         if (mInstance != null)
         {
+            mInstance.ConfirmDialogResultHandler = null;
             mInstance.gameObject.SetActive(false);
         }
     }

@@ -67,7 +67,7 @@ internal class SectionInfo
 			mConnectorScale = sHelperVec3;
 			ConnectorTransform.localScale = Vector3.Scale(scaleOffset, mConnectorScale);
 			sHelperVec3 = position - connectorDirection * (ConnectorTransform.localScale.z * 0.5f - Bounds.extents.x);
-			sHelperVec3.y = mOriginalPosition.y;
+			sHelperVec3.y = position.y + mOriginalPosition.y;
 			ConnectorTransform.localPosition = sHelperVec3;
 		}
 	}

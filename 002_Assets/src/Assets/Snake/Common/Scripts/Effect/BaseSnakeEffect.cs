@@ -50,7 +50,7 @@ namespace Ralradex.Snake.Effect {
 			Vector3 direction = segment.Direction;
 			SnakeSegment straightLineStart = startSegment;
 
-			while (segment != null)
+			while (segment != null && segment != endSegment)
 			{
 				if (segment.Direction != direction)
 				{

@@ -37,7 +37,7 @@ namespace Ralradex.Core
             {
                 keys.Add (key);
 				items.Add (key, item);
-                if (keys.Count >= capacity)
+                if (keys.Count > capacity)
                 {
                     if (OnAllowRemoval == null || OnAllowRemoval(items[keys[0]]))
                     {
@@ -70,7 +70,8 @@ namespace Ralradex.Core
             keys.Remove(key);
             Value item = items[key];
             items.Remove(key);
-            OnItemRemoved(item);
+            if (OnItemRemoved != null)
+                OnItemRemoved(item);
         }
 
         public bool Contains (Key key)
@@ -82,7 +83,7 @@ namespace Ralradex.Core
         {
             while (keys.Count > 0)
             {
-                OnItemRemoved(items[keys[keys.Count - 1]]);                
+                Remove(keys[keys.Count - 1]);
             }
             items.Clear();
             keys.Clear();

@@ -34,8 +34,8 @@ public class Pinger : MonoBehaviour
 
     public void Ping (string address)
     {
+        _time = 0;
         StartCoroutine (PingAndWait (address));
-        _time = 0;      
     }
 
     void Awake ()
