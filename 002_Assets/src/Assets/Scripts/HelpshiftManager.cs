@@ -60,6 +60,13 @@ public class HelpshiftManager : MonoBehaviour
         }
     }
 
+    void OnDestroy()
+    {
+        LocaleManager.OnChangeLanguage -= OnChangeLanguage;
+        FunplusSDKManager.OnFunplusIDAvailable -= OnFunplusIDAvailable;
+        LoadingUI.OnCompleted -= OnLoadingCompleted;
+    }
+
     void OnApplicationQuit()
     {
         helpshift.onApplicationQuit();

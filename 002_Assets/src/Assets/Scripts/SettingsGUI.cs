@@ -151,6 +151,12 @@ public class SettingsGUI : MonoBehaviour
         VersionTextButton.onClick.AddListener(() => OnClickVersionText());
     }
 
+    void OnDestroy()
+    {
+        LocaleManager.OnChangeLanguage -= OnChangeLanguage;
+        SocialGamingManager.OnConnectResult -= OnPlatformLoginChanged;
+    }
+
     void OnChangeLanguage(string language)
     {
         SettingsText.text = LocaleManager.instance.GetString(StringKeys.SETTINGS);

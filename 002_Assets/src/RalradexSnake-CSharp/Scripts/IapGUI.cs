@@ -36,6 +36,13 @@ public class IapGUI : MonoBehaviour {
 		UpdateRemoveAdsProduct();
 	}
 
+	void OnDestroy() {
+
+		LocaleManager.OnChangeLanguage -= OnChangeLanguage;
+		PurchaseManager.OnPurchasingReady -= UpdatePriceText;
+		PurchaseManager.OnPurchaseResult -= OnPurchaseResult;
+	}
+
 	public void OnClose() {
 
 		gameObject.SetActive(false);

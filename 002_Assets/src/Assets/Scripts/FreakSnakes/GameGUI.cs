@@ -618,6 +618,12 @@ public class GameGUI : MonoBehaviour
 		OnChangeLanguage(null);
 	}
 
+	private void OnDestroy()
+	{
+		LocaleManager.OnChangeLanguage -= OnChangeLanguage;
+		GameManager.OnGoldChanged -= OnGoldChanged;
+	}
+
 	private void OnChangeLanguage(string language)
 	{
 		ConnectingText.text = LocaleManager.instance.GetString(StringKeys.CONNECTING);

@@ -71,6 +71,11 @@ public class LoadingUI : MonoBehaviour
 		OnChangeLanguage(null);
 	}
 
+	private void OnDestroy()
+	{
+		LocaleManager.OnChangeLanguage -= OnChangeLanguage;
+	}
+
 	void OnChangeLanguage(string language) {
 		ConnectingText.text = LocaleManager.instance.GetString(StringKeys.CONNECTING);
         Transform parent = TitleAnimation.parent;

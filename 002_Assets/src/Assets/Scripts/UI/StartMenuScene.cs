@@ -90,6 +90,12 @@ public class StartMenuScene : MonoBehaviour {
 		OnChangeLanguage(null);
 	}
 
+	void OnDestroy() {
+		BuySnakeGUI.OnPurchaseSkin -= OnPurchaseSkin;
+		GameManager.OnEquipSnakeSkin -= OnEquipSkin;
+		LocaleManager.OnChangeLanguage -= OnChangeLanguage;
+	}
+
 	void OnEnable() {
 		PlayTitleAnimation();
 	}

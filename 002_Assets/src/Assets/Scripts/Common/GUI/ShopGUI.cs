@@ -70,6 +70,16 @@ public class ShopGUI : MonoBehaviour
 		OnViewFeatured();
 	}
 
+	private void OnDestroy()
+	{
+		LocaleManager.OnChangeLanguage -= OnChangeLanguage;
+		BuySnakeGUI.OnPurchaseSkin -= OnPurchaseSkin;
+		PurchaseManager.OnPurchasingReady -= UpdatePrices;
+		GameManager.OnUnlockSnakeSkin -= OnUnlockSnakeSkin;
+		GameManager.OnEquipSnakeSkin -= OnEquipSnakeSkin;
+		ShopEntry.OnEquip -= OnEquipSkin;
+	}
+
 	private void OnChangeLanguage(string language)
 	{
 		TitleText.text = LocaleManager.instance.GetString(StringKeys.SKINS);
