@@ -67,6 +67,12 @@ public class RoomRankingUI : MonoBehaviour {
 		SnakePlayer.OnPlayerSpawned += OnPlayerSpawned;
 	}
 
+	void OnDestroy()
+	{
+		NetworkManager.OnRoomRankingUpdate -= OnRoomRankingUpdate;
+		SnakePlayer.OnPlayerSpawned -= OnPlayerSpawned;
+	}
+
 	void OnRoomRankingUpdate(int actorID, string nickname, int score)
 	{
 		RoomRankingEntry entry;
