@@ -9,7 +9,6 @@ using Ralradex.Snake.WebClient;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using IxnelixSDKManager = FunplusSDKManager;
 
 public class GameManager : MonoBehaviour
 {
@@ -457,7 +456,7 @@ public class GameManager : MonoBehaviour
         }
 
         HostingServer.SetConfig(enterJson);
-        IxnelixSDKManager.instance.init();
+        FunplusSDKManager.instance.init();
         GameManager.ConnectToWebserver();
     }
 
@@ -468,13 +467,13 @@ public class GameManager : MonoBehaviour
             LoadingUI.instance.Show(5);
 
 
-        if (!string.IsNullOrEmpty(IxnelixSDKManager.instance.funplusID))
+        if (!string.IsNullOrEmpty(FunplusSDKManager.instance.funplusID))
         {
             SnakeWebClient.instance.LoadUserInfo();
         }
         else
         {
-            IxnelixSDKManager.OnFunplusIDAvailable += mInstance.OnIxnelixIDAvailable;
+            FunplusSDKManager.OnFunplusIDAvailable += mInstance.OnFunplusIDAvailable;
         }
 
         mInstance.DownloadItemsJson();
@@ -1676,9 +1675,9 @@ public class GameManager : MonoBehaviour
         GameGUI.ShowStartMenu(true, true);
     }
 
-    private void OnIxnelixIDAvailable(string ixnelixID)
+    private void OnFunplusIDAvailable(string funplusID)
     {
-        IxnelixSDKManager.OnFunplusIDAvailable -= mInstance.OnIxnelixIDAvailable;
+        FunplusSDKManager.OnFunplusIDAvailable -= mInstance.OnFunplusIDAvailable;
         SnakeWebClient.instance.LoadUserInfo();
     }
 
