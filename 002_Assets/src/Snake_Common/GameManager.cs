@@ -1120,10 +1120,10 @@ public class GameManager : MonoBehaviour
         if (Time.time < mNextBotSpawnTime)
             return;
 
-        float numPlayers = (float)PlayerManager.numPlayers;
+        float numPlayers = PlayerManager.numPlayers;
 
         float minTime, maxTime;
-        float activePercent = numPlayers / (float)BEST_NUM_PLAYERS_PER_ROOM;
+        float activePercent = numPlayers / BEST_NUM_PLAYERS_PER_ROOM;
 
         if (activePercent < 0.8f)
         {
