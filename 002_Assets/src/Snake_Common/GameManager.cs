@@ -371,7 +371,7 @@ public class GameManager : MonoBehaviour
         if (lockedSkins.Count > 0)
         {
             var randomLockedSkin = lockedSkins[UnityEngine.Random.Range(0, lockedSkins.Count)].name;
-            return SnakeAssets.FindIndexOfSnakePart(0, randomLockedSkin);
+            return SnakeAssets.FindIndexOfSnakePart((int)SnakeParts.Head, randomLockedSkin);
         }
 
         return -1;
@@ -1378,7 +1378,7 @@ public class GameManager : MonoBehaviour
         if (!addSkinsAlso)
             return;
 
-        for (int partIndex = 0; partIndex < 3; partIndex++)
+        for (int partIndex = 0; partIndex < (int)SnakeParts.Count; partIndex++)
         {
             foreach (GameObject model in SnakeAssets.GetModels(partIndex))
             {
