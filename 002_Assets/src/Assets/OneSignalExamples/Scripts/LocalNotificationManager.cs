@@ -58,11 +58,11 @@ public class LocalNotificationManager : MonoBehaviour
 			CreateInactivityNotification();
 	}
 
-	public void CreateFreeGiftNotification(float elapsedSeconds)
+	public void CreateFreeGiftNotification(float delaySeconds)
 	{
 		DeleteFreeGiftNotitification();
 
-		ScheduleNotification(119, LocaleManager.instance.GetString(StringKeys.FREE_GIFT_NOTIF_TITLE), LocaleManager.instance.GetString(StringKeys.FREE_GIFT_NOTIF), elapsedSeconds, NotificationRepeatInterval.None);
+		ScheduleNotification(119, LocaleManager.instance.GetString(StringKeys.FREE_GIFT_NOTIF_TITLE), LocaleManager.instance.GetString(StringKeys.FREE_GIFT_NOTIF), delaySeconds, NotificationRepeatInterval.None);
 	}
 
 	public void DeleteFreeGiftNotitification()
@@ -70,11 +70,11 @@ public class LocalNotificationManager : MonoBehaviour
 		DeleteNotification(119);
 	}
 
-	public void CreateLeaderboardNotification(float secondsElapsed)
+	public void CreateLeaderboardNotification(float delaySeconds)
 	{
 		DeleteLeaderboardNotification();
 
-		ScheduleNotification(123, LocaleManager.instance.GetString(StringKeys.LEADERBOARD_NOTIF_TITLE), LocaleManager.instance.GetString(StringKeys.LEADERBOARD_NOTIF), secondsElapsed, NotificationRepeatInterval.Weekly);
+		ScheduleNotification(123, LocaleManager.instance.GetString(StringKeys.LEADERBOARD_NOTIF_TITLE), LocaleManager.instance.GetString(StringKeys.LEADERBOARD_NOTIF), delaySeconds, NotificationRepeatInterval.Weekly);
 	}
 
 	public void DeleteLeaderboardNotification()
