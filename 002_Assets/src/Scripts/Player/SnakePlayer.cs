@@ -1609,7 +1609,7 @@ public class SnakePlayer : MonoBehaviour
 	{
 		int snakeLength = (int)stream.ReadNext();
 		SetMoveSpeedPerSec((float)stream.ReadNext());
-		mMoveDirection = Byte2Directions[(byte)(byte)stream.ReadNext()];
+		mMoveDirection = Byte2Directions[(byte)stream.ReadNext()];
 		mSyncEndPosition.x = (float)stream.ReadNext();
 		mSyncEndPosition.z = (float)stream.ReadNext();
 
@@ -1943,7 +1943,7 @@ public class SnakePlayer : MonoBehaviour
 		}
 		else
 		{
-			SnakePlayer otherPlayer = ((GameObject)collider.transform.parent.gameObject).GetComponent<SnakePlayer>();
+			SnakePlayer otherPlayer = collider.transform.parent.gameObject.GetComponent<SnakePlayer>();
 
 			if (otherPlayer.gameOver)
 			{
