@@ -1522,8 +1522,8 @@ public class SnakePlayer : MonoBehaviour
 
 	private void SkipSnakeSegmentsInStream(NetStream stream)
 	{
-		int bits = (byte)stream.ReadNext();
-		if (bits > 0)
+		int turnCount = (byte)stream.ReadNext();
+		if (turnCount > 0)
 		{
 			stream.ReadNext();
 		}
@@ -2681,9 +2681,9 @@ public class SnakePlayer : MonoBehaviour
 		SnakeSegment curSegment = mSnakeHead;
 		while (curSegment != null)
 		{
-			SnakeSegment nextSegment = curSegment;
+			SnakeSegment segmentToDestroy = curSegment;
 			curSegment = curSegment.Next;
-			nextSegment.Destroy();
+			segmentToDestroy.Destroy();
 		}
 		mSnakeHead = null;
 
