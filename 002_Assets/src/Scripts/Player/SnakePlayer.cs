@@ -5,6 +5,7 @@ using TMPro;
 using DG.Tweening;
 
 using Ralradex.Snake;
+using Ralradex.Snake.Client;
 using Ralradex.Snake.Effect;
 
 public class SnakePlayer : MonoBehaviour
@@ -1203,10 +1204,10 @@ public class SnakePlayer : MonoBehaviour
 	{
 		int serverFrame = mClientPlayer.MaxMoveTick;
 
-		mClientPlayer.ExecEventData(serverFrame, 4);
-		mClientPlayer.ExecEventData(serverFrame, 6);
-		mClientPlayer.ExecEventData(serverFrame, 7);
-		mClientPlayer.ExecEventData(serverFrame, 9);
+		mClientPlayer.ExecEventData(serverFrame, (byte)EventCode.SpawnFood);
+		mClientPlayer.ExecEventData(serverFrame, (byte)EventCode.SpawnCoin);
+		mClientPlayer.ExecEventData(serverFrame, (byte)EventCode.SnakePickupCoin);
+		mClientPlayer.ExecEventData(serverFrame, (byte)EventCode.SnakeScore);
 	}
 
 	private void MovementLocal()
@@ -2423,7 +2424,7 @@ public class SnakePlayer : MonoBehaviour
 
 			if (found)
 			{
-				int rotation = Random.Range(0, 4);
+				int rotation = Random.Range(0, (int)SnakeDirection.Count);
 				Quaternion q = Quaternion.Euler(0, rotation * 90, 0);
 				Vector3 direction = q * Vector3.forward;
 				Vector3 position = new Vector3(
