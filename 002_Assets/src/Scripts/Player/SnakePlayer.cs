@@ -2552,10 +2552,10 @@ public class SnakePlayer : MonoBehaviour
 	private SnakeDeathCause mDeathCause = SnakeDeathCause.None;
 	private string mKillerID = string.Empty;
 
-	private void OnDie(SnakeDeathCause cause, ClientPlayer killer, string killerIxnelixID, int gold)
+	private void OnDie(SnakeDeathCause cause, ClientPlayer killer, string killerFunplusID, int gold)
 	{
 		mDeathCause = cause;
-		mKillerID = killerIxnelixID;
+		mKillerID = killerFunplusID;
 
 		if (isLocal)
 		{
