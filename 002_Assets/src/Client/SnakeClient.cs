@@ -9,8 +9,6 @@ using Ralradex.Snake.WebClient;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
 using Hashtable = ExitGames.Client.Photon.Hashtable;
-using IxnelixRUMEvent = FunplusRUMEvent;
-using IxnelixDataEvent = FunplusDataEvent;
 
 
 namespace Ralradex.Snake.Client
@@ -476,7 +474,7 @@ namespace Ralradex.Snake.Client
 		{
 			var key = "/photon/syncInterval";
 			_localPlayerSerializeEventCount = 0;
-			IxnelixRUMEvent.Instance.AddProperty(key, "requestTs", IxnelixDataEvent.GetUnixTimestamp(DateTime.UtcNow));
+			FunplusRUMEvent.Instance.AddProperty(key, "requestTs", FunplusDataEvent.GetUnixTimestamp(DateTime.UtcNow));
 			// Try to join a room, otherwise create one
 			foreach (var room in RoomInfoList) {
 				if (room.Value.PlayerCount < room.Value.MaxPlayers) {
@@ -570,13 +568,13 @@ namespace Ralradex.Snake.Client
 				if (player.IsLocal) {
 					if (++_localPlayerSerializeEventCount == 50) {
 						var key = "/photon/syncInterval";
-						IxnelixRUMEvent.Instance.AddProperty(key, "serviceName", key);
-						IxnelixRUMEvent.Instance.AddProperty(key, "httpUrl", "SerializePlayerEvent");
-						IxnelixRUMEvent.Instance.AddProperty(key, "httpStatus", "200");
-						IxnelixRUMEvent.Instance.AddProperty(key, "responseTs", IxnelixDataEvent.GetUnixTimestamp(DateTime.UtcNow));
-						IxnelixRUMEvent.Instance.Send(key);
+						FunplusRUMEvent.Instance.AddProperty(key, "serviceName", key);
+						FunplusRUMEvent.Instance.AddProperty(key, "httpUrl", "SerializePlayerEvent");
+						FunplusRUMEvent.Instance.AddProperty(key, "httpStatus", "200");
+						FunplusRUMEvent.Instance.AddProperty(key, "responseTs", FunplusDataEvent.GetUnixTimestamp(DateTime.UtcNow));
+						FunplusRUMEvent.Instance.Send(key);
 						_localPlayerSerializeEventCount = 0;
-						IxnelixRUMEvent.Instance.AddProperty(key, "requestTs", IxnelixDataEvent.GetUnixTimestamp(DateTime.UtcNow));
+						FunplusRUMEvent.Instance.AddProperty(key, "requestTs", FunplusDataEvent.GetUnixTimestamp(DateTime.UtcNow));
 					}
 				}
 			}
