@@ -289,11 +289,11 @@ public class ClientPlayer : ExitGames.Client.Photon.LoadBalancing.Player
         }
     }
     
-    public void HandleDeathEvent (SnakeDeathCause cause, ClientPlayer killer, string killerIxnelixID, int gold)
+    public void HandleDeathEvent (SnakeDeathCause cause, ClientPlayer killer, string killerFunplusID, int gold)
     {
         if (OnDie != null)
         {
-            OnDie (cause, killer, killerIxnelixID, gold);
+            OnDie (cause, killer, killerFunplusID, gold);
         }
     }
     public void HandleEatFoodEvent (int foodID)
