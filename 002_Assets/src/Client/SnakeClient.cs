@@ -869,25 +869,25 @@ namespace Ralradex.Snake.Client
     		streamReader.Skip(1);
 
     		int score = (int)streamReader.ReadNext();
-    		int snakeLength = (int)streamReader.ReadNext();
+    		int gold = (int)streamReader.ReadNext();
     		var snakePlayer = PlayerManager.GetPlayerByActorID(actorID);
     		if (snakePlayer != null) {
     			snakePlayer.RebuildSnake(streamReader);
     		}
 
     		SnakeDeathCause cause = (SnakeDeathCause)(byte)streamReader.ReadNext();
-    		string structureName = null;
+    		string killerFunplusID = null;
     		if (streamReader.RemainingCount() > 0) {
     			int attackerActorID = (int)streamReader.ReadNext();
     			attacker = _snakeRoom.GetPlayerByID(attackerActorID);
-    			structureName = (string)streamReader.ReadNext();
+    			killerFunplusID = (string)streamReader.ReadNext();
     		}
 
     		var player = _snakeRoom.GetPlayerByID(actorID);
 
     		if (player != null) {
     			player.HandleScorerChange(score);
-    			player.HandleDeathEvent(cause, attacker, structureName, snakeLength);
+    			player.HandleDeathEvent(cause, attacker, killerFunplusID, gold);
     			destroyPlayerQueue.Add(player.ID, Time.time + botDisconnectDelayAfterDeath);
     		}
     		
