@@ -413,7 +413,7 @@ namespace Ralradex.Snake.Client
 					break;
 
 				case (byte)EventCode.SnakeScore:
-					HandSnakeScore(eventData);
+					HandleSnakeScore(eventData);
 					break;
 
 				case (byte)EventCode.RoomRankingUpdate:
@@ -695,7 +695,7 @@ namespace Ralradex.Snake.Client
 			}
 		}
 
-		private void HandSnakeScore(EventData eventData)
+		private void HandleSnakeScore(EventData eventData)
 		{
 			int actorID = (int)eventData.Parameters[(byte)ParameterCode.ActorNr];
 			object data = null;
