@@ -374,7 +374,7 @@ namespace Ralradex.Snake.Client
 			#region Trigger by Photon
 			if (eventData.Code == (byte)PunEventCode.PLAYER_LEFT) {
 
-				bool localLeftEvent = (int)eventData[(byte)254] == LocalPlayer.ID;
+				bool localLeftEvent = (int)eventData[ParameterCode.ActorNr] == LocalPlayer.ID;
 
 				HandlePlayerLeave(eventData);
 
