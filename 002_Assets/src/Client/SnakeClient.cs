@@ -243,7 +243,7 @@ namespace Ralradex.Snake.Client
 
 			if (streamWriter.Count > 0)
 			{
-				OpRaiseEvent((byte)EventCode.ExecCommand, (object[])streamWriter.ToArray(), true, RaiseEventOptions.Default);
+				OpRaiseEvent((byte)EventCode.ExecCommand, streamWriter.ToArray(), true, RaiseEventOptions.Default);
 			}
 		}
 
@@ -258,7 +258,7 @@ namespace Ralradex.Snake.Client
 
 			if (streamWriter.Count > 0)
 			{
-				OpRaiseEvent((byte)EventCode.ExecCommand, (object[])streamWriter.ToArray(), false, RaiseEventOptions.Default);
+				OpRaiseEvent((byte)EventCode.ExecCommand, streamWriter.ToArray(), false, RaiseEventOptions.Default);
 			}
 		}
 
