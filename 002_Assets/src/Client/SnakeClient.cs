@@ -941,16 +941,16 @@ namespace Ralradex.Snake.Client
 			var snakePlayer = PlayerManager.GetPlayerByActorID(actorID);
 
     		streamReader.BeginRead(buffer);
-    		int index = 0;
+    		int goldID = 0;
     		Vector3 position = Vector3.zero;
 
     		int moveTick = (int)streamReader.ReadNext();
     		if (moveTick >= Gold.LastMoveTick) {
     			while (streamReader.RemainingCount() > 0) {
-    				index = (int)streamReader.ReadNext();
+    				goldID = (int)streamReader.ReadNext();
     				position = NetStreamClientEx.TileCoordinateToWorldPosition(streamReader);
                     if (snakePlayer.CheckHeadPosition(position) == false) {
-                        OnSpawnCoin(index, position, moveTick);
+                        OnSpawnCoin(goldID, position, moveTick);
                     }
     			}
 
