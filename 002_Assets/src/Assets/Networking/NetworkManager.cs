@@ -17,7 +17,7 @@ public class NetworkManager : MonoBehaviour
 	public static SpawnCoinEvent OnSpawnGold = (goldID, position, syncNum) => { };
 	public static Action OnDisconnected = () => { };
 	public static Action<ClientPlayer> OnPlayerLeave = player => { };
-	public static RequestPlayerSpawnEvent OnRequestingPlayerSpawn = streamReader => { };
+	public static RequestPlayerSpawnEvent OnRequestingPlayerSpawn = writeStream => { };
 	public static Action OnClientOutOfDate = () => { };	
 	public static RankingUpdateEvent OnRoomRankingUpdate = (actorID, nickname, score) => { };
 	private static float mSyncAreaSize;
