@@ -49,7 +49,7 @@ public class PlayerManager : MonoBehaviour
         SnakePlayer snakeNew = playerPool.GetNew();
         if (snakeNew == null)
         {
-            GameObject playerObj = Instantiate(playerPrefab) as GameObject;
+            GameObject playerObj = Instantiate(playerPrefab);
             snakeNew = playerObj.GetComponent<SnakePlayer>();
         }
         else
