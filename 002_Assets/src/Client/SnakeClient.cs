@@ -511,7 +511,7 @@ namespace Ralradex.Snake.Client
 			}
 
 			string nickname = (string)streamReader.ReadNext();
-			byte skinID = (byte)streamReader.ReadNext();
+			byte playerColor = (byte)streamReader.ReadNext();
 			int[] skinData = new int[3];
 			skinData[0] = (int)streamReader.ReadNext();
 			skinData[1] = (int)streamReader.ReadNext();
@@ -521,7 +521,7 @@ namespace Ralradex.Snake.Client
 			if (player != null) {
 				player.NickName = nickname;
 			}
-			OnSpawnPlayer(actorID, nickname, skinID, skinData, streamReader);
+			OnSpawnPlayer(actorID, nickname, playerColor, skinData, streamReader);
 			player = _snakeRoom.GetPlayerByID(actorID);
 			player.OnExecEventData = OnExecEventData;
 
