@@ -160,14 +160,14 @@ public class SnakeAssets : MonoBehaviour
 	public static GameObject[] SnakeSetGatcha()
 	{
 		var snakeSkin = new GameObject[3];
-		var success = true;
+		var pickedDefaultSkin = true;
 		do {
 			var index = Random.Range(0, mInstance.Heads.Length);
-			success = mInstance.Heads[index] == mInstance.DefaultSkin[(int)SnakeParts.Head];
+			pickedDefaultSkin = mInstance.Heads[index] == mInstance.DefaultSkin[(int)SnakeParts.Head];
 			snakeSkin[(int)SnakeParts.Head] = mInstance.Heads[index];
 			snakeSkin[(int)SnakeParts.Body] = mInstance.Bodies[index];
 			snakeSkin[(int)SnakeParts.Tail] = mInstance.Tails[index];
-		} while (success);
+		} while (pickedDefaultSkin);
 		return snakeSkin;
 	}
 
