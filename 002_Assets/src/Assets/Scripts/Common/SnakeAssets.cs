@@ -260,9 +260,9 @@ public class SnakeAssets : MonoBehaviour
 	
 	void ReadSkinParts(SnakeParts skinPart, List<object> skinPartList, Dictionary<int, GameObject> skinMap) {
 		foreach (var obj in skinPartList) {
-			var kvp = (Dictionary<string, object>)obj;
-			var skinName = (string)kvp["name"];
-			var id = (int)(long)kvp["id"];
+			var skinEntry = (Dictionary<string, object>)obj;
+			var skinName = (string)skinEntry["name"];
+			var id = (int)(long)skinEntry["id"];
 			var prefab = FindModelByName(GetSkinPrefabs((int)skinPart), skinName);
 			skinMap.Add(id, prefab);
 		}
