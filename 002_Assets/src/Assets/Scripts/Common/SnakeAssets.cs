@@ -72,7 +72,7 @@ public class SnakeAssets : MonoBehaviour
 
 	public static bool GetSkinPartDetails(string itemID, out SkinPartDetails details)
 	{
-		for (int part = 0; part < 3; part++) {
+		for (int part = 0; part < (int)SnakeParts.Count; part++) {
 			var models = GetModels(part);
 			for (int i = 0; i < models.Length; i++) {
 				if (models[i].GetComponent<StoreItemInfo>().ItemID == itemID) {
