@@ -335,8 +335,7 @@ public class ShopGUI : MonoBehaviour
 
 	GameObject LoadShopEntryPrefab()
 	{
-		var shopEntryGameObject = Resources.Load<GameObject>("ShopEntry");
-		return shopEntryGameObject;
+		return Resources.Load<GameObject>("ShopEntry");
 	}
 
 	static ShopEntry CreateShopEntry(GameObject shopEntryPrefab, Transform container, SnakeParts skinPart, int skinIndex, bool showOwned)
