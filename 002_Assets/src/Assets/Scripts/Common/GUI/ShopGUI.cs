@@ -377,7 +377,7 @@ public class ShopGUI : MonoBehaviour
 					}
 				}
 			} else {
-				Debug.LogError("Invalid skin: " + (string)skinIds[i]);
+				Debug.LogError("Invalid skin: " + skinIds[i]);
 			}
 		}
 		return entries.ToArray();
