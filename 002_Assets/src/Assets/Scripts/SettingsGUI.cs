@@ -237,8 +237,7 @@ public class SettingsGUI : MonoBehaviour
 
                 if (bindId == null)
                 {
-                    StringKeys key = StringKeys.GOOGLE_PLAY;
-                    PopupMessage.Show(string.Format(LocaleManager.instance.GetString(StringKeys.PROBLEM_AUTHENTICATING), LocaleManager.instance.GetString(key)));
+                    PopupMessage.Show(string.Format(LocaleManager.instance.GetString(StringKeys.PROBLEM_AUTHENTICATING), LocaleManager.instance.GetString(StringKeys.GOOGLE_PLAY)));
                     OnBindingEnded();
                     return;
                 }
