@@ -16,10 +16,10 @@ public class ScaleAndRevert : MonoBehaviour
         enabled = false;
     }
 
-    public void Activate(Vector3 target, float time, Vector3 revert)
+    public void Activate(Vector3 target, float duration, Vector3 revert)
     {
         mTime = 0;
-        mDuration = time;
+        mDuration = duration;
         mStart = mTransform.localScale;
         this.Target = target;
         this.Revert = revert;
