@@ -199,10 +199,10 @@ public static class HostingServer
             Dictionary<string, string> values = jsonObj.ToDictionary();
             if (values.ContainsKey("server"))
             {
-                string enterUrl = values["server"];
-                if (!string.IsNullOrEmpty(enterUrl))
+                string serverUrl = values["server"];
+                if (!string.IsNullOrEmpty(serverUrl))
                 {
-                    ServerUrl = enterUrl;
+                    ServerUrl = serverUrl;
                 }
             }
             if (values.ContainsKey("conf"))
