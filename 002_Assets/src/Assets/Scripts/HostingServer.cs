@@ -12,8 +12,6 @@ using Facebook.Unity;
 using Crosspromo.Internal;
 using UnityEngine.SceneManagement;
 using UnityEngine.Analytics;
-using IxnelixRUMEvent = FunplusRUMEvent;
-using IxnelixDataEvent = FunplusDataEvent;
 
 public static class HostingServer
 {
@@ -64,11 +62,11 @@ public static class HostingServer
     {
         using WWW www = CreateWWW(HostingServer.ConfigJson);
         var serviceName = HostingServer.ConfigJson;
-        IxnelixRUMEvent.Instance.Clear(serviceName);
-        IxnelixRUMEvent.Instance.AddProperty(serviceName, "serviceName", serviceName);
-        IxnelixRUMEvent.Instance.AddProperty(serviceName, "httpUrl", www.url);
-        IxnelixRUMEvent.Instance.AddProperty(serviceName, "requestSize", 0);
-        IxnelixRUMEvent.Instance.AddProperty(serviceName, "requestTs", IxnelixDataEvent.GetUnixTimestamp(System.DateTime.UtcNow));
+        FunplusRUMEvent.Instance.Clear(serviceName);
+        FunplusRUMEvent.Instance.AddProperty(serviceName, "serviceName", serviceName);
+        FunplusRUMEvent.Instance.AddProperty(serviceName, "httpUrl", www.url);
+        FunplusRUMEvent.Instance.AddProperty(serviceName, "requestSize", 0);
+        FunplusRUMEvent.Instance.AddProperty(serviceName, "requestTs", FunplusDataEvent.GetUnixTimestamp(System.DateTime.UtcNow));
 
         yield return www;
 
@@ -76,17 +74,17 @@ public static class HostingServer
         if (!string.IsNullOrEmpty(www.error))
         {
             Debug.LogError("Error downloading config json file: " + www.url + ": " + www.error);
-            IxnelixRUMEvent.Instance.AddProperty(serviceName, "httpStatus", www.error);
-            IxnelixRUMEvent.Instance.AddProperty(serviceName, "responseSize", 0);
-            IxnelixRUMEvent.Instance.AddProperty(serviceName, "responseTs", IxnelixDataEvent.GetUnixTimestamp(System.DateTime.UtcNow));
-            IxnelixRUMEvent.Instance.Send(serviceName);
+            FunplusRUMEvent.Instance.AddProperty(serviceName, "httpStatus", www.error);
+            FunplusRUMEvent.Instance.AddProperty(serviceName, "responseSize", 0);
+            FunplusRUMEvent.Instance.AddProperty(serviceName, "responseTs", FunplusDataEvent.GetUnixTimestamp(System.DateTime.UtcNow));
+            FunplusRUMEvent.Instance.Send(serviceName);
         }
         else
         {
-            IxnelixRUMEvent.Instance.AddProperty(serviceName, "httpStatus", "200");
-            IxnelixRUMEvent.Instance.AddProperty(serviceName, "responseSize", www.bytes.Length);
-            IxnelixRUMEvent.Instance.AddProperty(serviceName, "responseTs", IxnelixDataEvent.GetUnixTimestamp(System.DateTime.UtcNow));
-            IxnelixRUMEvent.Instance.Send(serviceName);
+            FunplusRUMEvent.Instance.AddProperty(serviceName, "httpStatus", "200");
+            FunplusRUMEvent.Instance.AddProperty(serviceName, "responseSize", www.bytes.Length);
+            FunplusRUMEvent.Instance.AddProperty(serviceName, "responseTs", FunplusDataEvent.GetUnixTimestamp(System.DateTime.UtcNow));
+            FunplusRUMEvent.Instance.Send(serviceName);
             configJson = new JSONObject(www.text);
         }
 
@@ -100,28 +98,28 @@ public static class HostingServer
     {
         using WWW www = CreateWWW(fileName);
         var serviceName = fileName;
-        IxnelixRUMEvent.Instance.Clear(serviceName);
-        IxnelixRUMEvent.Instance.AddProperty(serviceName, "serviceName", serviceName);
-        IxnelixRUMEvent.Instance.AddProperty(serviceName, "httpUrl", www.url);
-        IxnelixRUMEvent.Instance.AddProperty(serviceName, "requestSize", 0);
-        IxnelixRUMEvent.Instance.AddProperty(serviceName, "requestTs", IxnelixDataEvent.GetUnixTimestamp(System.DateTime.UtcNow));
+        FunplusRUMEvent.Instance.Clear(serviceName);
+        FunplusRUMEvent.Instance.AddProperty(serviceName, "serviceName", serviceName);
+        FunplusRUMEvent.Instance.AddProperty(serviceName, "httpUrl", www.url);
+        FunplusRUMEvent.Instance.AddProperty(serviceName, "requestSize", 0);
+        FunplusRUMEvent.Instance.AddProperty(serviceName, "requestTs", FunplusDataEvent.GetUnixTimestamp(System.DateTime.UtcNow));
 
         yield return www;
 
         if (!string.IsNullOrEmpty(www.error))
         {
             Debug.LogError("Error downloading file: " + www.url + ": " + www.error);
-            IxnelixRUMEvent.Instance.AddProperty(serviceName, "httpStatus", www.error);
-            IxnelixRUMEvent.Instance.AddProperty(serviceName, "responseSize", 0);
-            IxnelixRUMEvent.Instance.AddProperty(serviceName, "responseTs", IxnelixDataEvent.GetUnixTimestamp(System.DateTime.UtcNow));
-            IxnelixRUMEvent.Instance.Send(serviceName);
+            FunplusRUMEvent.Instance.AddProperty(serviceName, "httpStatus", www.error);
+            FunplusRUMEvent.Instance.AddProperty(serviceName, "responseSize", 0);
+            FunplusRUMEvent.Instance.AddProperty(serviceName, "responseTs", FunplusDataEvent.GetUnixTimestamp(System.DateTime.UtcNow));
+            FunplusRUMEvent.Instance.Send(serviceName);
         }
         else
         {
-            IxnelixRUMEvent.Instance.AddProperty(serviceName, "httpStatus", "200");
-            IxnelixRUMEvent.Instance.AddProperty(serviceName, "responseSize", www.bytes.Length);
-            IxnelixRUMEvent.Instance.AddProperty(serviceName, "responseTs", IxnelixDataEvent.GetUnixTimestamp(System.DateTime.UtcNow));
-            IxnelixRUMEvent.Instance.Send(serviceName);
+            FunplusRUMEvent.Instance.AddProperty(serviceName, "httpStatus", "200");
+            FunplusRUMEvent.Instance.AddProperty(serviceName, "responseSize", www.bytes.Length);
+            FunplusRUMEvent.Instance.AddProperty(serviceName, "responseTs", FunplusDataEvent.GetUnixTimestamp(System.DateTime.UtcNow));
+            FunplusRUMEvent.Instance.Send(serviceName);
         }
 
         OnComplete(string.IsNullOrEmpty(www.error) && www.isDone, www);
