@@ -41,7 +41,7 @@ public class RoomRankingUI : MonoBehaviour {
 
 		for(int i = 0; i < NumRanks; ++i)
 		{
-			var newEntryObj = Instantiate(RankEntryPrefab) as GameObject;
+			var newEntryObj = Instantiate(RankEntryPrefab);
 			var newEntry = newEntryObj.GetComponent<RoomRankingEntry>();
 			newEntry.transform.SetParent(EntriesContainer, false);
 			visibleRankEntries.Add(newEntry);
