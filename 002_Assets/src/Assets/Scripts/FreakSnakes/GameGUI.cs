@@ -272,17 +272,17 @@ public class GameGUI : MonoBehaviour
 	{
 		Camera mainCamera = mInstance.StartMenuScene.Camera;
 
-		var hashtable = new Vector3();
+		var targetPosition = new Vector3();
 		if (isMainMenu)
 		{
-			hashtable = new Vector3(9.5f, 7.2f, 5.3f);
+			targetPosition = new Vector3(9.5f, 7.2f, 5.3f);
 		}
 		else
 		{
-			hashtable = mainCamera.transform.position + mainCamera.transform.TransformDirection(Vector3.right * mainCamera.aspect * 2.2f);
+			targetPosition = mainCamera.transform.position + mainCamera.transform.TransformDirection(Vector3.right * mainCamera.aspect * 2.2f);
 		}
 
-		iTween.MoveTo(mainCamera.gameObject, hashtable, 0.5f);
+		iTween.MoveTo(mainCamera.gameObject, targetPosition, 0.5f);
 	}
 
 	public static void ShowFailedToConnectText(bool show, float hideDelay = 5)
