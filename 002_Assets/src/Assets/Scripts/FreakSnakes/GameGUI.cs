@@ -373,13 +373,13 @@ public class GameGUI : MonoBehaviour
 
 	public static GameObject[] InstantiateSnakeSkin(GameObject[] skinPartPrefabs, Transform container, string[] placeholderNames, int layer = -1, bool destroyPlaceholder = true)
 	{
-		var instantiatedSkinParts = new GameObject[3];
+		var instantiatedSkinParts = new GameObject[(int)SnakeParts.Count];
 
 		// Get default color index from head prefab.
 		var defaultColorIndex = skinPartPrefabs[(int)SnakeParts.Head].GetComponent<SnakeHead>().DefaultColorIndex;
 		var playerColorMaterial = GameManager.GetPlayerColorMaterial(defaultColorIndex);
 
-		for (var partIndex = 0; partIndex < 3; partIndex++)
+		for (var partIndex = 0; partIndex < (int)SnakeParts.Count; partIndex++)
 		{
 			var placeholderTransf = container.FindChild(placeholderNames[partIndex]);
 
