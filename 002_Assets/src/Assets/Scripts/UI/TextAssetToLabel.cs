@@ -9,7 +9,6 @@ public class TextAssetToLabel : MonoBehaviour {
 	public Text Container;
 
 	void Start () {
-		string filePath = Content.text;
-		Container.text = filePath;
+		Container.text = Content.text;
 	}
 }
