@@ -84,7 +84,7 @@ namespace Ralradex.Snake.Effect {
 
 		private void CreateObject(SnakeSegment segment)
 		{
-			Transform newInic = PoolManager.instance.GetNew(Prefab);
+			Transform newInstance = PoolManager.instance.GetNew(Prefab);
 
 			if (RandomRotation)
 			{
@@ -95,15 +95,15 @@ namespace Ralradex.Snake.Effect {
 				else
 					angle = UnityEngine.Random.Range(0, 360);
 
-				newInic.localRotation = Quaternion.Euler(0, angle, 0);
+				newInstance.localRotation = Quaternion.Euler(0, angle, 0);
 			}
 
 			SegmentObject segObj = new SegmentObject();
-			segObj.ObjectTransform = newInic;
+			segObj.ObjectTransform = newInstance;
 			segObj.Segment = segment;
 			segObj.ObjectTransform.SetParent(myTransform, false);
 			objects.Add(segObj);
-			newInic.gameObject.SetActive(true);
+			newInstance.gameObject.SetActive(true);
 			segObj.Update();
 		}
 
