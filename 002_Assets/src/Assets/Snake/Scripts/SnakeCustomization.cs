@@ -361,8 +361,8 @@ public class SnakeCustomization : MonoBehaviour
 				
 				sHelperVec3.Set(scale, scale, scale);
 				container.localScale = sHelperVec3;
-				Transform panda = container.GetChild(0);
-				panda.transform.localPosition = mPartPositions[i] - (forward) * (scale - 1.0f);
+				Transform model = container.GetChild(0);
+				model.transform.localPosition = mPartPositions[i] - (forward) * (scale - 1.0f);
 			}
 
 		}
