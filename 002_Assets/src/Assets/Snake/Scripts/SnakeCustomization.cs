@@ -54,14 +54,14 @@ public class SnakeCustomization : MonoBehaviour
 
 	public event SnakeCustomization.Confirmed ConfirmedHandler;
 	
-	public void SetSelectedPart(int sections, int index)
+	public void SetSelectedPart(int section, int index)
 	{
-		SelectedSnakeParts[sections] = index;
+		SelectedSnakeParts[section] = index;
 	}
 	
-	public int GetSelectedPartIndex(int sections)
+	public int GetSelectedPartIndex(int section)
 	{
-		return SelectedSnakeParts[sections];
+		return SelectedSnakeParts[section];
 	}
 	
 	void Awake()
