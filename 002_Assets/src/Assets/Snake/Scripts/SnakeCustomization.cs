@@ -387,8 +387,8 @@ public class SnakeCustomization : MonoBehaviour
 		
 		// other parts follow the head placement
 		bool unlocked = GameManager.IsSnakePartUnlocked(SnakeAssets.GetModels((int)Sections.Head)[focusedIndex].GetComponent<StoreItemInfo>().ItemID);
-		SetSnakePartFocus(1, focusedIndex, unlocked, true);
-		SetSnakePartFocus(2, focusedIndex, unlocked, true);
+		SetSnakePartFocus((int)Sections.Body, focusedIndex, unlocked, true);
+		SetSnakePartFocus((int)Sections.Tail, focusedIndex, unlocked, true);
 	}
 	
 	void SetSnakePartFocus(int part, int partIndex, bool select, bool animateScroll = false)
