@@ -33,7 +33,7 @@ public class CreatePrefabDuringGame : MonoBehaviour
 		GameObject container = GameObjectUtil.FindGameObject(Container);
 		if (instance != null)
 			Destroy (instance);
-		instance = Instantiate(Prefab) as GameObject;
+		instance = Instantiate(Prefab);
 		instance.transform.SetParent(container.transform, false);
 	}
 }
