@@ -43,7 +43,6 @@ public class LeaderboardHistoryUI : MonoBehaviour
         GetLeaderboardWeekList();
     }
 
-    // --- locale ---
     #region // --- locale
     void OnChangeLanguage(string language)
     {

@@ -56,7 +56,6 @@ public class LeaderboardTable : MonoBehaviour
         LocaleManager.OnChangeLanguage -= OnChangeLanguage;
     }
     
-    // --- locale ---
     #region // --- locale
     void OnChangeLanguage(string language)
     {

@@ -12,12 +12,10 @@ public class LeaderboardUI : MonoBehaviour
 {
     public const string HistoryUrl = "history";
     
-    // --- prefabs ---
     #region // --- prefabs
     public GameObject LeaderboardEntryPrefab;
     #endregion // --- prefabs
 
-    // --- trophies ---
     #region // --- trophies
     [Header("Trophies")]
     public Sprite GoldTrophy;
@@ -25,7 +23,6 @@ public class LeaderboardUI : MonoBehaviour
     public Sprite BronzeTrophy;
     #endregion // --- trophies
     
-    // --- text ---
     #region // --- text
     [Header("Text")]
     public TextMeshProUGUI RegionName;
@@ -41,14 +38,12 @@ public class LeaderboardUI : MonoBehaviour
     public TextMeshProUGUI HistoryLabel;
     #endregion // --- text
 
-    // --- toggles ---
     #region // --- toggles
     [Header("Toggles")]
     public Toggle TopScoresToggle;
     public Toggle HistoryToggle;
     #endregion // --- toggles
     
-    // --- tables ---
     #region // --- tables
     [Header("Tables")]
     public Transform TopScoresTable;
@@ -56,7 +51,6 @@ public class LeaderboardUI : MonoBehaviour
     public LeaderboardTable PastRankingsTable;
     #endregion // --- tables
     
-    // --- miscellaneous ---
     #region // --- miscellaneous
     [Header("Miscellaneous")]
     public Transform LeaderboardContainer;
@@ -154,7 +148,6 @@ public class LeaderboardUI : MonoBehaviour
         LocaleManager.OnChangeLanguage -= OnChangeLanguage;
     }
 
-    // --- locale ---
     #region // --- locale
     void OnChangeLanguage(string language)
     {
