@@ -24,7 +24,6 @@ public class ParticleAttractor : MonoBehaviour {
 	private const float				RotateSpeedRad = 6.981317f;
 	
 	
-	// **********  UNITY EVENT METHODS  ********** //
 	#region Unity Event Methods
 	
 	void Start() {
