@@ -42,9 +42,9 @@ public class ParticleAttractor : MonoBehaviour {
 			// RotateTowards
 			// rotates a vector current towards target by no more than maxRadiansDelta and limits the magnitude of current to maxMagnitude.
 
-			float distToTarget = Mathf.Abs(toTarget.x);
+			float distToTargetX = Mathf.Abs(toTarget.x);
 			float distToTargetY = Mathf.Abs(toTarget.y);
-			if (distToTarget <= 0.4f && distToTargetY <= 0.4f)
+			if (distToTargetX <= 0.4f && distToTargetY <= 0.4f)
 			{
 				particles[i].lifetime = 0.0f;
 			}
