@@ -211,9 +211,9 @@ public class GatchaGUI : MonoBehaviour {
 
 		ScreenshotScene.SetActive(false);
 
-		mSnakePartTransforms = new Transform[3];
+		mSnakePartTransforms = new Transform[(int)SnakeParts.Count];
 
-		for(int i = 0; i < 3; ++i) {
+		for(int i = 0; i < (int)SnakeParts.Count; ++i) {
 
 			Transform transf = sceneTransform.Find(((SnakeParts)i).ToString() + "Placeholder");
 			mSnakePartTransforms[i] = transf;
