@@ -471,8 +471,8 @@ public class LeaderboardUI : MonoBehaviour
         }
         else if (tournamentEndTime != DateTime.MinValue && tournamentEndTime > DateTime.UtcNow)
         {
-            var deltaTime = (float) (tournamentEndTime - DateTime.UtcNow).TotalSeconds;
-            LocalNotificationManager.instance.CreateLeaderboardNotification(deltaTime);
+            var secondsToEnd = (float) (tournamentEndTime - DateTime.UtcNow).TotalSeconds;
+            LocalNotificationManager.instance.CreateLeaderboardNotification(secondsToEnd);
         }
     }
 
