@@ -115,7 +115,7 @@ public class Gold : MonoBehaviour {
 				mGoldPrefab = Resources.Load<GameObject>("Gold");
 			}
 
-			GameObject goldGO = GameObject.Instantiate(mGoldPrefab) as GameObject;
+			GameObject goldGO = GameObject.Instantiate(mGoldPrefab);
 			gold = goldGO.GetComponent<Gold>();
 			gold.mTransform = goldGO.GetComponent<Transform>();
 		}
