@@ -494,15 +494,15 @@ namespace Ralradex.Snake.Client
 			OnRequestingPlayerSpawn(streamWriter);
 			if (streamWriter.Count > 0)
 			{
-				eventData.Add((byte)ParameterCode.CustomEventContent, streamWriter.ToArray());
+				eventData.Add(ParameterCode.CustomEventContent, streamWriter.ToArray());
 			}
 			OpRaiseEvent((byte)EventCode.SpawnPlayer, eventData, true, RaiseEventOptions.Default);
 		}
 
 		private void HandleSpawnPlayerEvent(EventData eventData)
 		{
-			int actorID = (int)eventData.Parameters[(byte)ParameterCode.ActorNr];
-			object[] data = (object[])eventData[(byte)ParameterCode.CustomEventContent];
+			int actorID = (int)eventData.Parameters[ParameterCode.ActorNr];
+			object[] data = (object[])eventData[ParameterCode.CustomEventContent];
 
 			streamReader.BeginRead(data);
 			int moveTick = (int)streamReader.ReadNext();
@@ -550,7 +550,7 @@ namespace Ralradex.Snake.Client
 
 		private void HandleSerializePlayerEvent(EventData eventData)
 		{
-			int actorID = (int)eventData.Parameters[(byte)ParameterCode.ActorNr];
+			int actorID = (int)eventData.Parameters[ParameterCode.ActorNr];
 
 			var player = _snakeRoom.GetPlayerByID(actorID);
 			var snakePlayer = PlayerManager.GetPlayerByActorID(actorID);
@@ -559,7 +559,7 @@ namespace Ralradex.Snake.Client
 			}
 
 			object buffer = null;
-			eventData.Parameters.TryGetValue((byte)ParameterCode.CustomEventContent, out buffer);
+			eventData.Parameters.TryGetValue(ParameterCode.CustomEventContent, out buffer);
 			if (buffer != null) {
 				CacheEventData(actorID, (byte)EventCode.SerializePlayer, buffer);
 			}
@@ -583,7 +583,7 @@ namespace Ralradex.Snake.Client
 
 		private void HandlePlayerLeave(EventData eventData)
 		{
-			int actorID = (int)eventData.Parameters[(byte)ParameterCode.ActorNr];
+			int actorID = (int)eventData.Parameters[ParameterCode.ActorNr];
 
 			var player = _snakeRoom.GetPlayerByID(actorID);
 			if (player == null) {
@@ -597,10 +597,10 @@ namespace Ralradex.Snake.Client
 
 		private void HandlePlayerDies(EventData eventData)
 		{
-			int actorID = (int)eventData.Parameters[(byte)ParameterCode.ActorNr];
+			int actorID = (int)eventData.Parameters[ParameterCode.ActorNr];
 
 			object data = null;
-			eventData.Parameters.TryGetValue((byte)ParameterCode.CustomEventContent, out data);
+			eventData.Parameters.TryGetValue(ParameterCode.CustomEventContent, out data);
 			if (data != null) {
 				CacheEventData(actorID, (byte)EventCode.PlayerDies, data);
 			}
@@ -608,9 +608,9 @@ namespace Ralradex.Snake.Client
 
 		private void HandleSpawnFoodEvent(EventData eventData)
 		{
-			int actorID = (int)eventData.Parameters[(byte)ParameterCode.ActorNr];
+			int actorID = (int)eventData.Parameters[ParameterCode.ActorNr];
 			object data = null;
-			eventData.Parameters.TryGetValue((byte)ParameterCode.CustomEventContent, out data);
+			eventData.Parameters.TryGetValue(ParameterCode.CustomEventContent, out data);
 			if (data != null) {
 				CacheEventData(actorID, (byte)EventCode.SpawnFood, data);
 			}
@@ -618,9 +618,9 @@ namespace Ralradex.Snake.Client
 
 		private void HandleSpawnCoinEvent(EventData eventData)
 		{
-			int actorID = (int)eventData.Parameters[(byte)ParameterCode.ActorNr];
+			int actorID = (int)eventData.Parameters[ParameterCode.ActorNr];
 			object data = null;
-			eventData.Parameters.TryGetValue((byte)ParameterCode.CustomEventContent, out data);
+			eventData.Parameters.TryGetValue(ParameterCode.CustomEventContent, out data);
 			if (data != null) {
 				CacheEventData(actorID, (byte)EventCode.SpawnCoin, data);
 			}
@@ -628,9 +628,9 @@ namespace Ralradex.Snake.Client
 
 		private void HandleSnakePickupCoinEvent(EventData eventData)
 		{
-			int actorID = (int)eventData.Parameters[(byte)ParameterCode.ActorNr];
+			int actorID = (int)eventData.Parameters[ParameterCode.ActorNr];
 			object data = null;
-			eventData.Parameters.TryGetValue((byte)ParameterCode.CustomEventContent, out data);
+			eventData.Parameters.TryGetValue(ParameterCode.CustomEventContent, out data);
 			if (data != null) {
 				CacheEventData(actorID, (byte)EventCode.SnakePickupCoin, data);
 			}
@@ -638,17 +638,17 @@ namespace Ralradex.Snake.Client
 
 		private void HandleDebuggerEvent(EventData eventData)
 		{
-			object[] data = (object[])eventData.Parameters[(byte)ParameterCode.CustomEventContent];
+			object[] data = (object[])eventData.Parameters[ParameterCode.CustomEventContent];
 			streamReader.BeginRead(data);
 			RemoteDebugger.ProcessDebugEvent(streamReader);
 		}
 
 		private void HandlePropertiesChanged(EventData eventData)
 		{
-			int targetActorNr = (int)eventData[(byte)ParameterCode.TargetActorNr];
+			int targetActorNr = (int)eventData[ParameterCode.TargetActorNr];
 			if (targetActorNr == 0) {
 				// Room properties changed
-				HandleRoomPropertiesChanged((Hashtable)eventData[(byte)ParameterCode.Properties]);
+				HandleRoomPropertiesChanged((Hashtable)eventData[ParameterCode.Properties]);
 			}
 		}
 
@@ -697,9 +697,9 @@ namespace Ralradex.Snake.Client
 
 		private void HandleSnakeScore(EventData eventData)
 		{
-			int actorID = (int)eventData.Parameters[(byte)ParameterCode.ActorNr];
+			int actorID = (int)eventData.Parameters[ParameterCode.ActorNr];
 			object data = null;
-			eventData.Parameters.TryGetValue((byte)ParameterCode.CustomEventContent, out data);
+			eventData.Parameters.TryGetValue(ParameterCode.CustomEventContent, out data);
 			if (data != null) {
 				CacheEventData(actorID, (byte)EventCode.SnakeScore, data);
 			}
@@ -707,7 +707,7 @@ namespace Ralradex.Snake.Client
 
 		private void HandleRoomRankingUpdate(EventData eventData)
 		{
-			object[] data = (object[])eventData.Parameters[(byte)ParameterCode.CustomEventContent];
+			object[] data = (object[])eventData.Parameters[ParameterCode.CustomEventContent];
 			streamReader.BeginRead(data);
 			int actorID = (int)streamReader.ReadNext();
 			string nickname = (string)streamReader.ReadNext();
@@ -719,7 +719,7 @@ namespace Ralradex.Snake.Client
 
 		private void HandlePlayerRankUpdate(EventData eventData)
 		{
-			object[] data = (object[])eventData.Parameters[(byte)ParameterCode.CustomEventContent];
+			object[] data = (object[])eventData.Parameters[ParameterCode.CustomEventContent];
 			streamReader.BeginRead(data);
 			var player = (ClientPlayer)LocalPlayer;
 			if (player != null) {
@@ -730,9 +730,9 @@ namespace Ralradex.Snake.Client
 
 		private void HandleSwitchActorId(EventData eventData)
 		{
-			int actorID = (int)eventData.Parameters[(byte)ParameterCode.ActorNr];
+			int actorID = (int)eventData.Parameters[ParameterCode.ActorNr];
 
-			object[] data = (object[])eventData.Parameters[(byte)ParameterCode.CustomEventContent];
+			object[] data = (object[])eventData.Parameters[ParameterCode.CustomEventContent];
             streamReader.BeginRead(data);
 
             ClientPlayer player = _snakeRoom.GetPlayerByID(actorID);
