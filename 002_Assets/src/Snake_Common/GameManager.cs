@@ -716,7 +716,7 @@ public class GameManager : MonoBehaviour
                 VisualEffects.ShowCoinParticles(GameOverUI.instance.FreeGiftButtonText.transform.position, GameGUI.instance.IapButton.transform.position);
 
                 SnakeEvent.OnClaimFreeGift(FreeGiftType.Gold, gift.GoldAmount, -1);
-                GameGUI.ShowGoldRewarPopup(gift.GoldAmount.ToString());
+                GameGUI.ShowGoldRewardPopup(gift.GoldAmount.ToString());
                 SnakeEvent.OnCoinTransaction(CoinTransactionType.GIFT, gift.GoldAmount, "");
 
                 // Offer gatcha to players close to gold amount
@@ -1362,7 +1362,7 @@ public class GameManager : MonoBehaviour
         {
             VisualEffects.ShowCoinParticles(GameOverUI.instance.WatchAdsButtonText.transform.position, GameGUI.instance.IapButton.transform.position);
             GameManager.AlterGold(rewardAmount, false, false);
-            GameGUI.ShowGoldRewarPopup(rewardAmount.ToString());
+            GameGUI.ShowGoldRewardPopup(rewardAmount.ToString());
             SnakeEvent.OnCoinTransaction(CoinTransactionType.VIDEO, rewardAmount, "");
         }
         else

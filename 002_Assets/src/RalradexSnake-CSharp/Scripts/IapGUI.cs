@@ -141,7 +141,7 @@ public class IapGUI : MonoBehaviour {
 			IAPShopEntry entry = GetShopEntry(productId);
 			RectTransform entryTransf = entry.GetComponent<RectTransform>();
 			VisualEffects.ShowCoinParticles(entryTransf.transform.position, GameGUI.instance.IapButton.transform.position);
-			GameGUI.ShowGoldRewarPopup(amount.ToString());
+			GameGUI.ShowGoldRewardPopup(amount.ToString());
 
 			//Event
 			SnakeEvent.OnCoinTransaction(CoinTransactionType.BUY, amount, string.Empty);

@@ -495,7 +495,7 @@ public class GameGUI : MonoBehaviour
 		mInstance.TrySnakeSkinGUI.Show(skinIndex);
 	}
 
-	public static void ShowGoldRewarPopup(string text)
+	public static void ShowGoldRewardPopup(string text)
 	{
 		mInstance.GoldRewardPopup.Show(text);
 	}
