@@ -75,7 +75,7 @@ public class FreeGiftManager : MonoBehaviour
         }
         else
         {
-            LocalNotificationManager.instance.DeleteFreeGiftNotitification();
+            LocalNotificationManager.instance.DeleteFreeGiftNotification();
         }
     }
     #endregion // private

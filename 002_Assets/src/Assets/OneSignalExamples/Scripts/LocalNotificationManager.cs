@@ -60,12 +60,12 @@ public class LocalNotificationManager : MonoBehaviour
 
 	public void CreateFreeGiftNotification(float delaySeconds)
 	{
-		DeleteFreeGiftNotitification();
+		DeleteFreeGiftNotification();
 
 		ScheduleNotification(119, LocaleManager.instance.GetString(StringKeys.FREE_GIFT_NOTIF_TITLE), LocaleManager.instance.GetString(StringKeys.FREE_GIFT_NOTIF), delaySeconds, NotificationRepeatInterval.None);
 	}
 
-	public void DeleteFreeGiftNotitification()
+	public void DeleteFreeGiftNotification()
 	{
 		DeleteNotification(119);
 	}
